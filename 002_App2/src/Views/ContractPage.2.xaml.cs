@@ -1,0 +1,23 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using App2.ViewModels;
+using _WELVOTRO.MobileCommon.Services;
+using App2.Helpers;
+using Xamarin.Essentials;
+
+namespace App2.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ContractPage : ContentPage
+    {
+        /// <summary>
+        /// Code-behind only builds the XAML tree; contract display and signing logic live
+        /// elsewhere.
+        /// </summary>
+        public ContractPage()
+        {
+            // Must run first so named XAML elements exist before any later access.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace App2.Droid
+{
+    public class BaseUrl_Android : IBaseUrl
+    {
+        public string Get() => "file:///android_asset/";
+    }
+}

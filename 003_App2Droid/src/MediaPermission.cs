@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+using Android.OS;
+using Xamarin.Essentials;
+
+namespace App2.Droid
+{
+    public class MediaPermission : Xamarin.Essentials.Permissions.BasePlatformPermission, IMediaPermission
+    {
+        public override (string androidPermission, bool isRuntime)[] RequiredPermissions
+           => new List<(string androidPermission, bool isRuntime)>
+           {
+                (Android.Manifest.Permission.ReadMediaImages, true)
+            }.ToArray();
+    }
+}
