@@ -12,6 +12,12 @@ namespace _WELVOTRO.MobileCommon
         [DataMember]
         public int? UnitID { get; set; }
 
+        /// <summary>
+        /// When the resident joined the queue.
+        /// </summary>
+        [DataMember]
+        public DateTime CreatedTimestamp { get; set; }
+
         [DataMember]
         public DateTime SavedTimestamp { get; set; }
 

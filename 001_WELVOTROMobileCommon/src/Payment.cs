@@ -39,6 +39,12 @@ namespace _WELVOTRO.MobileCommon
         [DataMember]
         public int PaymentInstrument { get; set; }
 
+        /// <summary>
+        /// The checkout's transaction number; null until paid.
+        /// </summary>
+        [DataMember]
+        public long? PaidTransactionNumber { get; set; }
+
         [DataMember]
         public bool IsCreatedByAgent { get; set; }
 

@@ -1,3 +1,4 @@
+using _WELVOTRO.MobileCommon.Forms;
 using System.Runtime.Serialization;
 
 namespace _WELVOTRO.MobileCommon
@@ -13,5 +14,23 @@ namespace _WELVOTRO.MobileCommon
 
         [DataMember]
         public int? UnitID { get; set; }
+
+        [DataMember]
+        public int? OfferID { get; set; }
+
+        [DataMember]
+        public int ProductID { get; set; }
+
+        [DataMember]
+        public string PersonalNumber { get; set; }
+
+        [DataMember]
+        public string IssueHeader { get; set; }
+
+        /// <summary>
+        /// IssueItemID 0 for a new form; the ID of the form item when a submitted form is edited.
+        /// </summary>
+        [DataMember]
+        public FormAnswer FormAnswer { get; set; }
     }
 }

@@ -32,5 +32,20 @@ namespace _WELVOTRO.MobileCommon
 
         [DataMember]
         public string PhoneNumber { get; set; }
+
+        [DataMember]
+        public int? OfferID { get; set; }
+
+        [DataMember]
+        public int ProductID { get; set; }
+
+        [DataMember]
+        public int? BehaviourNodeID { get; set; }
+
+        [DataMember]
+        public string PersonalNumber { get; set; }
+
+        [DataMember]
+        public string IssueHeader { get; set; }
     }
 }

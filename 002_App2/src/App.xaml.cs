@@ -1,20 +1,278 @@
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using _WELVOTRO.MobileCommon;
+using App2.Helpers;
+using App2.Managers;
+using App2.ViewModels;
 using App2.Views;
+using Newtonsoft.Json;
 using Xamarin.Essentials;
 using System.Collections.Specialized;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms.PlatformConfiguration;
-using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using static Xamarin.Forms.Color;
 
 namespace App2
 {
     public partial class App : Application
     {
+        public static new App Current => (App)Application.Current;
+
+        // The app's own key, sent to the backend with every request.
+        public string AuthenticationKey => "App2-Android";
+
+        public double ScreenWidth { get; }
+        public double ScreenHeight { get; }
+        public double ScreenDensity { get; }
+        public string AppHashKey { get; }
+        public double ButtonWidth { get; }
+        public double RightArrowSize { get; set; } = 20;
+        public double SafeTopPaddingReal { get; set; }
+        public double SafeTopPadding => SafeTopPaddingReal;
+        public double SafeBottomPadding { get; set; }
+        public Thickness NextButtonMargin { get; set; }
+        public Thickness NextButtonWithinScrollViewMargin { get; set; }
+        public Thickness BackButtonMargin { get; set; }
+        public Thickness CloseButtonMargin { get; set; }
+
+        public string DeviceIdentifier { get; }
+        public string DeviceInfoAsStr { get; }
+        public string DeviceDisplayAsStr { get; }
+        public int? DeviceOSVersionMajor { get; }
+        public int? DeviceOSVersionMinor { get; }
+        public int? AndroidApiLevel { get; }
+        public bool AllowPushOnThisDevice { get; set; } = true;
+
+        public List<Server> ServerList { get; }
+        public string ServiceURL { get; set; }
+        public string WebURL { get; set; }
+
+        public GetSettingsResponse Settings { get; set; }
+        public List<Unit> UnitList => Settings?.UnitList ?? new List<Unit>();
+        public string GrandApiSessionID { get; set; }
+        public string GrandApiSigningSessionID { get; set; }
+        public string ResidentRealLoginPnr { get; set; }
+        public GetResidentProfileResponse ResidentProfileLoggedIn { get; set; }
+        public GetResidentProfileResponse ResidentProfile { get; set; }
+        public AgentType? AgentType { get; set; }
+        public int? CameFromUnitID { get; set; }
+
+        public Location CurrentPosition { get; set; }
+        public DateTime? CurrentPositionLastFetched { get; set; }
+        public Task<Location> CurrentPositionLastFetchedTask { get; set; }
+
+        public AuthenticationServiceManager AuthenticationServiceManager { get; }
+        public IssueManager IssueManager { get; }
+        public MessageManager MessageManager { get; }
+        public SessionViewModel SessionViewModel { get; }
+        public LoginPage LoginPage { get; }
+
+        Task<GetExtendedSettingsResponse> _extendedSettingsTask;
+
+        public App(int width, int height, string appHashKey, float density)
+        {
+            InitializeComponent();
+
+            ScreenWidth = width;
+            ScreenHeight = height;
+            ScreenDensity = density;
+            AppHashKey = appHashKey;
+            ButtonWidth = width - 80;
+
+            DeviceIdentifier = Preferences.Get(nameof(DeviceIdentifier), null);
+            if (DeviceIdentifier == null)
+            {
+                DeviceIdentifier = Guid.NewGuid().ToString();
+                Preferences.Set(nameof(DeviceIdentifier), DeviceIdentifier);
+            }
+            DeviceOSVersionMajor = DeviceInfo.Version.Major;
+            DeviceOSVersionMinor = DeviceInfo.Version.Minor;
+            DeviceInfoAsStr = Device.RuntimePlatform + " " + DeviceInfo.Version;
+            DeviceDisplayAsStr = width + "x" + height + " " + density;
+            if (Device.RuntimePlatform == Device.Android)
+            {
+                AndroidApiLevel = DependencyService.Get<IOsVersion>()?.GetApiLevel();
+            }
+
+            // The servers ship with the app in servers.json; the one chosen on this device is kept by
+            // name, and the first is used until one is chosen.
+            using (var reader = new System.IO.StreamReader(FileSystem.OpenAppPackageFileAsync("servers.json").GetAwaiter().GetResult()))
+            {
+                ServerList = JsonConvert.DeserializeObject<List<Server>>(reader.ReadToEnd());
+            }
+            var server = ServerList.FirstOrDefault(m => m.Name == SettingsHelper.ServerName) ?? ServerList.First();
+            ServiceURL = server.Url;
+            WebURL = server.WebUrl;
+
+            AuthenticationServiceManager = new AuthenticationServiceManager();
+            IssueManager = new IssueManager();
+            MessageManager = new MessageManager();
+            SessionViewModel = new SessionViewModel();
+
+            ListenForPush();
+
+            LoginPage = new LoginPage();
+            MainPage = LoginPage;
+        }
+
+        protected override void OnResume()
+        {
+            base.OnResume();
+            onResumeEvent(this, EventArgs.Empty);
+        }
+
+        public bool IsOnResumeMethodAdded(string methodName)
+        {
+            return onResumeEvent.GetInvocationList().Any(m => m.Method.Name == methodName);
+        }
+
+        /// <summary>
+        /// Every server but the first, the production server, is a test server.
+        /// </summary>
+        public bool IsTestServer()
+        {
+            return ServiceURL != ServerList.First().Url;
+        }
+
+        public async Task<GetSettingsResponse> GetSettingsResponse()
+        {
+            var resp = await ServiceClient.Get<GetSettingsResponse>("GetSettings");
+            if (ServiceClient.IsOk(resp))
+            {
+                Settings = resp;
+            }
+            return resp;
+        }
+
+        /// <summary>
+        /// Loads the profile of the person who just logged in; it becomes both the logged-in and the
+        /// shown resident.
+        /// </summary>
+        public async Task<GetResidentProfileResponse> GetResidentProfileResponse()
+        {
+            var resp = await ServiceClient.Post<GetResidentProfileResponse, string>("GetResidentProfile", ResidentRealLoginPnr);
+            if (ServiceClient.IsOk(resp))
+            {
+                ResidentProfileLoggedIn = resp;
+                AgentResidentProfileSet(null);
+            }
+            return resp;
+        }
+
+        /// <summary>
+        /// Starts loading the shown resident's offer groups, offers and given offers; pages get them
+        /// from GetExtendedSettingsResponse when they next ask.
+        /// </summary>
+        public void LoadExtendedSettings()
+        {
+            _extendedSettingsTask = ServiceClient.Post<GetExtendedSettingsResponse, string>("GetExtendedSettings", ResidentProfile?.PersonalNumber);
+        }
+
+        public async Task<GetExtendedSettingsResponse> GetExtendedSettingsResponse(bool useCache)
+        {
+            if (!useCache || _extendedSettingsTask == null)
+            {
+                LoadExtendedSettings();
+            }
+            var task = _extendedSettingsTask;
+            var resp = await task;
+            // A failed answer is not kept, so the next call asks again.
+            if (!ServiceClient.IsOk(resp) && _extendedSettingsTask == task)
+            {
+                _extendedSettingsTask = null;
+            }
+            return resp;
+        }
+
+        /// <summary>
+        /// The units of the resident's bookings, forms and drop-in visits, latest first.
+        /// </summary>
+        public List<int> GetFavouriteUnits((Response response, List<Issue> issueList) resp, int? max = null)
+        {
+            var visits = new List<(int? unitID, DateTime time)>();
+            foreach (var issue in resp.issueList ?? new List<Issue>())
+            {
+                visits.AddRange((issue.IssueItemBookingList ?? new List<IssueItemBooking>()).Where(m => m.Booking != null).Select(m => (m.Booking.UnitID, m.Booking.StartTime)));
+                visits.AddRange((issue.IssueItemFormList ?? new List<IssueItemForm>()).Select(m => (m.UnitID, m.SavedTimestamp)));
+                visits.AddRange((issue.IssueItemDropInList ?? new List<IssueItemDropIn>()).Select(m => (m.UnitID, m.SavedTimestamp)));
+            }
+            var unitIDs = visits.Where(m => m.unitID != null).OrderByDescending(m => m.time).Select(m => m.unitID.Value).Distinct();
+            return (max == null ? unitIDs : unitIDs.Take(max.Value)).ToList();
+        }
+
+        /// <summary>
+        /// Once an item is made at the unit the user came from, that unit no longer preselects.
+        /// </summary>
+        public void ConsumeCameFromUnitID(int? unitID)
+        {
+            if (CameFromUnitID == unitID)
+            {
+                CameFromUnitID = null;
+            }
+        }
+
+        /// <summary>
+        /// The logged-in tab bar: home (offers), units, issues and, last, the profile.
+        /// </summary>
+        public static async Task InitLoggedInGUI()
+        {
+            Current.IssueManager.LoadIssues();
+            Current.LoadExtendedSettings();
+
+            var tabs = new CustomTabbedPage
+            {
+                Children =
+                {
+                    new HomePage(),
+                    new UnitsPage(),
+                    new IssuesPage { Title = "Ärenden" },
+                    new ProfilePage(),
+                }
+            };
+            Current.MainPage = tabs;
+            Current.StatusBarModeSet(Current.SessionViewModel.AgentStateIsActive ? StatusBarMode.Agent : StatusBarMode.HomeowGrey);
+
+            await UpdateNotificationsAfterLogin();
+
+            if (Current.PendingAppLaunchUrl != null)
+            {
+                var url = Current.PendingAppLaunchUrl;
+                Current.PendingAppLaunchUrl = null;
+                await Current.HandleAppLaunchEvent(url, Current.PendingAppLaunchTimestamp);
+            }
+        }
+
+        /// <summary>
+        /// Ends the session. The native app returns to its login page (with the reconnect button when
+        /// asked); the web shell stays, as its page shows its own login.
+        /// </summary>
+        public static void Logout(bool displayReopenAppMessage)
+        {
+            var app = Current;
+            app.GrandApiSessionID = null;
+            app.ResidentRealLoginPnr = null;
+            app.ResidentProfileLoggedIn = null;
+            app.AgentResidentProfileSet(null);
+            app._extendedSettingsTask = null;
+            app.IssueManager.ResetResident();
+
+            if (app.MainPage is NavigationPage navPage && navPage.RootPage is AOWebPage)
+            {
+                return;
+            }
+
+            app.LoginPage.IsLogedIn = false;
+            app.LoginPage.loginDialog.IsVisible = false;
+            if (app.MainPage != app.LoginPage)
+            {
+                app.MainPage = app.LoginPage;
+            }
+            var t = app.LoginPage.ToggleLogin(displayReopenAppMessage);
+        }
+
         public async Task AgentStateToggle(int fromInternalTabId, bool switchingToChild)
         {
             // Issues and extended settings are reloaded before any tab reloads its resident, so

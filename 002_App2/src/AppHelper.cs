@@ -1032,6 +1032,23 @@ namespace App2
                 NowIsLessThanMaxTime(issueItemBooking.Booking.EndTime);
         }
 
+        /// <summary>
+        /// A drop-in meeting can be joined once the unit has started it, until it is handled or
+        /// the resident left the queue, and for at most 24 hours after its start.
+        /// </summary>
+        public static bool IsVirtualMeetingPossibleToStart(IssueItemDropIn issueItemDropIn)
+        {
+            if (issueItemDropIn?.MeetingStartedDateTime == null)
+                return false;
+
+            return
+                (!issueItemDropIn.DropInStatusIsMeetingHandled)
+                &&
+                (!issueItemDropIn.DropInStatusIsCancelledByResident)
+                &&
+                issueItemDropIn.MeetingStartedDateTime.Value.AddHours(24) >= DateTime.Now;
+        }
+
         public static bool IsVirtualMeetingPossibleToStartNotification(IssueItemBooking issueItemBooking)
         {
             if (issueItemBooking == null)

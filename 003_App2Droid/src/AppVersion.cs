@@ -2,6 +2,7 @@ using Android.App;
 using Android.Content;
 using Android.OS;
 
+[assembly: Xamarin.Forms.Dependency(typeof(App2.Droid.AppVersion))]
 namespace App2.Droid
 {
     public class AppVersion : IAppVersion

@@ -3,6 +3,7 @@ using Android.Content;
 using Android.Content.PM;
 using Android.Net;
 
+[assembly: Xamarin.Forms.Dependency(typeof(App2.Droid.BankID))]
 namespace App2.Droid
 {
     public class BankID : IBankID

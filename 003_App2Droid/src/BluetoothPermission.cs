@@ -3,6 +3,7 @@ using Android;
 using Android.Bluetooth;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(App2.Droid.BluetoothPermission))]
 namespace App2.Droid
 {
     public class BluetoothPermission : Xamarin.Essentials.Permissions.BasePlatformPermission, IBluetoothPermission

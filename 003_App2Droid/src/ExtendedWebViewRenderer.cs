@@ -13,7 +13,7 @@ using Android.Widget;
 using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms.PlatformConfiguration;
 
-[assembly: ExportRenderer(typeof(ExtendedWebView), typeof(ExtendedWebViewRenderer))]
+[assembly: ExportRenderer(typeof(App2.ExtendedWebView), typeof(ExtendedWebViewRenderer))]
 namespace App2.Droid
 {
     /// <summary>

@@ -9,7 +9,6 @@ using Android.Content;
 using Android.Net;
 using FFImageLoading.Forms.Platform;
 using Plugin.FirebasePushNotification;
-using Plugin.FirebasePushNotification.Model.Queues;
 using Android.Content.Res;
 using Rg.Plugins.Popup.Services;
 using App2.Views;
@@ -20,6 +19,8 @@ using Android.Graphics.Drawables;
 using Android.Graphics;
 using Xamarin.Forms;
 
+[assembly: ExportRenderer(typeof(BorderlessEntry), typeof(App2.Droid.BorderlessEntryRenderer))]
+[assembly: ExportRenderer(typeof(EnhancedButton), typeof(App2.Droid.EnhancedButtonRenderer))]
 namespace App2.Droid
 {
 	[Activity(Label = "@string/app_name", Theme = "@style/MyTheme", MainLauncher = true, RoundIcon = "@mipmap/Icon_round", ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize, LaunchMode = LaunchMode.SingleTask, ScreenOrientation = ScreenOrientation.Portrait)]

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Android.OS;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(App2.Droid.MediaPermission))]
 namespace App2.Droid
 {
     public class MediaPermission : Xamarin.Essentials.Permissions.BasePlatformPermission, IMediaPermission

@@ -3,7 +3,7 @@ using Google.Android.Material.BottomNavigation;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
-[assembly: ResolutionGroupName("AppEffects")]
+[assembly: ResolutionGroupName("App2")]
 [assembly: ExportEffect(typeof(App2.Droid.NoShiftEffect), "NoShiftEffect")]
 namespace App2.Droid
 {

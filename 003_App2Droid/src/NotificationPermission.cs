@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(App2.Droid.NotificationPermission))]
 namespace App2.Droid
 {
     public class NotificationPermission : Xamarin.Essentials.Permissions.BasePlatformPermission, INotificationPermission

@@ -1,5 +1,6 @@
 using Android.Content.PM;
 
+[assembly: Xamarin.Forms.Dependency(typeof(App2.Droid.RotationController))]
 namespace App2.Droid
 {
     public class RotationController : IRotationController

@@ -4,6 +4,7 @@ using Android.OS;
 using Xamarin.Forms.Platform.Android;
 using AndroidX.AppCompat.App;
 
+[assembly: Xamarin.Forms.Dependency(typeof(App2.Droid.StatusBar))]
 namespace App2.Droid
 {
 	class StatusBar : IStatusBar

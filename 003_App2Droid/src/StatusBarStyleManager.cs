@@ -2,6 +2,7 @@ using Android.Graphics;
 using Android.OS;
 using Android.Views;
 
+[assembly: Xamarin.Forms.Dependency(typeof(App2.Droid.StatusBarStyleManager))]
 namespace App2.Droid
 {
     public class StatusBarStyleManager : IStatusBarStyleManager

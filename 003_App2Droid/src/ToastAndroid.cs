@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Android.Widget;
 using AndroidApp = Android.App.Application;
 
+[assembly: Xamarin.Forms.Dependency(typeof(App2.Droid.ToastAndroid))]
 namespace App2.Droid
 {
     public class ToastAndroid : Interface.IToast

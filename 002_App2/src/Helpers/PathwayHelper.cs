@@ -458,7 +458,7 @@ namespace App2.Helpers
                 return;
             }
             // Plain PushAsync is used here, unlike the PushAsyncSingle used by most other steps.
-            await nav.PushAsync(new FormQuestionPage(formManager));
+            await nav.PushAsync(new FormQuestionPage(formManager, 0, null));
             changeBusyStateAction?.Invoke(false, changeBusyStateActionArg);
         }
 

@@ -86,7 +86,7 @@ namespace App2.Managers
         /// DownloadedDates and TimeSlotList for this unit means the merge in Load rebuilds its
         /// slots rather than keeping stale ones.
         /// </summary>
-        public void ReloadUnitCache(int UnitID)
+        public void ReloadUnitCache(int? UnitID = null)
         {
             DoReload = true;
             if (this.TimeSlotsResponse != null && this.TimeSlotsResponse.TimeSlotUnitSegmentResponseList != null)

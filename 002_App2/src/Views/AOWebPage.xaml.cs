@@ -16,7 +16,6 @@ using Xamarin.Essentials;
 using Plugin.FirebasePushNotification;
 using System.Web;
 using App2.Interface;
-using App2.Services;
 using App2.ViewModels;
 
 namespace App2.Views

@@ -8,7 +8,6 @@ namespace App2.Views
     using _WELVOTRO.MobileCommon;
     
     
-    [Xamarin.Forms.Xaml.XamlFilePathAttribute("Views\\Chat\\AttachmentStartVideoItem.xaml")]
     [Xamarin.Forms.Xaml.XamlCompilationAttribute(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     public partial class AttachmentStartVideoItem : Xamarin.Forms.ContentView, System.ComponentModel.INotifyPropertyChanged
     {

@@ -15,7 +15,6 @@ using App2.Managers;
 
 namespace App2.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ContractPage : ContentPage
     {
         public ContractViewModel viewModel;
@@ -331,7 +330,7 @@ namespace App2.Views
 
             // This 2 second pause comes before the page navigates away after a successful save.
             await Task.Delay(2000);
-            await AppHelper.IssueItemDoneElegant(viewModel.IssueID.Value, this);
+            await AppHelper.IssueItemDoneElegant(viewModel.IssueID.Value, this, null, null, false);
         }
 
         internal void CameBackFromBankIDEvent(object sender, EventArgs e)

@@ -408,7 +408,7 @@ namespace App2.Views
             {
                 // Days other than today and tomorrow show the Swedish weekday and date,
                 // independent of the device culture.
-                datepicker.Text = SelectedDate.ToString("dddd, dd MMM", new CultureInfo("sv-SE")).SentenceCase();
+                datepicker.Text = AppHelper.SentenceCase(SelectedDate.ToString("dddd, dd MMM", new CultureInfo("sv-SE")));
             }
 
             UpdateCalendarButtons(date);

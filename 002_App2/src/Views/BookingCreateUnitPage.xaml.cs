@@ -33,7 +33,7 @@ namespace App2.Views
         {
             InitializeComponent();
 
-            offerSelectTop.Init(bookingManager);
+            offerSelectTop.Init(bookingManager, 0);
 
             this.bookingManager = bookingManager;
         }

@@ -1,5 +1,4 @@
 using App2.Managers;
-using App2.Models;
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
@@ -69,7 +68,7 @@ namespace App2.Views
                 {
                     return "";
                 }
-                return AppHelper.FormatDateTimeChat(FormManager.IssueItemForm.SavedTimestamp);
+                return AppHelper.FormatDateTimeChat(FormManager.IssueItemForm.SavedTimestamp, false);
             }
         }
 

@@ -144,7 +144,7 @@ namespace App2.Views
                     SortOrder = _attachedFileAddedCount,
                     Source = ImageSource.FromStream(() => { return photo.GetStream(); }),
                     Photo = photo,
-                    AttachmentType = AttachmentType.Image
+                    AttachmentType = AttachmentType.ImageFile
                 };
 
                 AddAttachment(formsImage);

@@ -3,15 +3,12 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using App2.Managers;
-using _WELVOTRO.MobileCommon.Scheduling;
 using System.ComponentModel;
 using App2.ViewModels;
 using System;
-using Elmetor.Services.FormsService;
 using App2.Helpers;
 using System.Linq;
 using System.Threading.Tasks;
-using Elmetor.Services;
 
 namespace App2.Views
 {

@@ -8,10 +8,9 @@ using Xamarin.Forms.Xaml;
 
 namespace App2.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ChatView : ContentView, INotifyPropertyChanged
     {
-        private DataTemplate CreateChatBubbleTemplate()
+        internal DataTemplate CreateChatBubbleTemplate()
         {
             // The factory runs once per created item, so every message gets its own grid and
             // bubble.

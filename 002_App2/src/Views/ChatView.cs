@@ -7,6 +7,26 @@ namespace App2.Views
 {
     public partial class ChatView : ContentView, INotifyPropertyChanged
     {
+        private ChatView view;
+        private ScrollView scrollView;
+        private StackLayout outerStackLayout;
+        private StackLayout messagesStackLayout;
+        private ActivityIndicator updatingFeedActivityIndicator;
+        private GradientColorStack gradientColorStack;
+        private BoxView boxViewInsteadOfFader;
+        private Label countLabel;
+        private Grid attachPictureGrid;
+        private Label attachPictureLabel;
+        private BoxView attachPictureLabelTap;
+        private StackLayout editorStackLayout;
+        private Frame editorFrame;
+        private ScrollView editorScrollView;
+        private EditorEnhanced messageEditor;
+        private Label placeholder;
+        private Label sendLabel;
+        private ActivityIndicator sendActivityIndicator;
+        private BoxViewKeyboardStretch boxViewKeyboardStretchSpecial;
+
         /// <summary>
         /// Builds the chat layout in code; six rows, bottom one holds the keyboard spacer.
         /// </summary>

@@ -450,31 +450,6 @@ namespace App2.Views
 			}
 		}
 
-		async Task SendMessage()
-		{
-            cleanTextSanityFilter();
-            var messageText = messageEditor.Text;
-			var (sendMessageWasOk, chatIsClosed, addChatMessageResponse) = await SendMessageCore(messageText);
-			if (!sendMessageWasOk && chatIsClosed)
-			{
-				// The server rejected the message as closed, so a local close time is set.
-				// ClosedMessageIsVisible then turns true and CanReply false, and the typed text
-				// stays in the editor.
-				_chatManager.ChatViewModel.ChatClosedDateTime = DateTime.Now;
-				await Update();
-			}
-			else if (sendMessageWasOk)
-			{
-				// Clearing the text and attachments also resets the counter used for new
-				// attachments.
-				messageEditor.Text = String.Empty;
-				AttachedFileViewModelObservableCollection.Clear();
-				_attachedFileAddedCount = 0;
-				SetAttachmentsLayout();
-				
-			}
-		}
-
 		private async Task<Tuple<bool, bool, AddChatMessageResponse>> SendMessageCore(string messageText)
 		{
 			var chatMessageAttachmentViewModels = AttachedFileViewModelObservableCollection

@@ -1,13 +1,11 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using App2.ViewModels;
-using _WELVOTRO.MobileCommon.Services;
 using App2.Helpers;
 using Xamarin.Essentials;
 
 namespace App2.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ContractPage : ContentPage
     {
         /// <summary>

@@ -17,14 +17,6 @@ namespace App2.Views
         private MarkdownView markdownView;
         private StackLayout fadeBG;
 
-        public ContractPage(Guid caseId, Guid? unitId, string patientId)
-        {
-            // The view model is bound before the layout is built, so every binding created below
-            // resolves against it immediately.
-            BindingContext = new ContractViewModel(caseId, unitId, patientId);
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Page resources are checked before application resources, so a page-level key shadows an
         /// app-wide one; a key found in neither throws.

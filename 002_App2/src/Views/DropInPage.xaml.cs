@@ -5,9 +5,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
 using System.Timers;
-using static App2.Constants;
-using static App2.Config;
-using static App2._WELVOTROMobileCommon.Helpers;
 using static App2.AppHelper;
 using _WELVOTRO.MobileCommon;
 
@@ -27,6 +24,7 @@ namespace App2.Views
         public DropInPage(ViewModels.IssueItemDropInViewModel issueItemDropInViewModel, Issue issue, bool fromIssuePage)
         {
             InitializeComponent();
+            BindableLayout.SetItemTemplate(boxPositionList, CreateBoxPositionTemplate());
 
             _issueItemDropInViewModel = issueItemDropInViewModel;
             _issue = issue;

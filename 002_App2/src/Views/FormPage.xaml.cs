@@ -9,8 +9,6 @@ using System;
 using System.Data;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using _WELVOTRO.MobileCommon.ViewModels;
-using App2.Views.GridViewCell;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using Plugin.Media.Abstractions;
@@ -21,7 +19,6 @@ using Exception = System.Exception;
 using Newtonsoft.Json;
 using MvvmHelpers;
 using System.Text.Json;
-using App2.Views.Elements;
 using System.ComponentModel;
 
 namespace App2.Views

@@ -1,6 +1,5 @@
 using App2.ViewModels;
 using FFImageLoading.Forms;
-using FFImageLoading.Cache;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

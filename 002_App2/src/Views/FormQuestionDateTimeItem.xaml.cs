@@ -1,4 +1,3 @@
-using App2.Controllers;
 using System;
 using System.Linq;
 using Xamarin.Forms;

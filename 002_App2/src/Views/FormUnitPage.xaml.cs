@@ -102,14 +102,14 @@ namespace App2.Views
             this.list.IsRefreshing = true;
 
             var resp = await App.Current.IssueManager.GetIssueListResponse(true);
-            var loggedOut = await ServiceClient.IsLoggedOut(resp.Response);
+            var loggedOut = await ServiceClient.IsLoggedOut(resp.response);
             if (loggedOut)
             {
                 // When the user is logged out, the list is left refreshing.
                 return;
             }
 
-            if (!ServiceClient.IsOk(resp.Response))
+            if (!ServiceClient.IsOk(resp.response))
             {
                 this.list.IsRefreshing = false;
                 return;

@@ -1,5 +1,3 @@
-using App2.Extensions;
-using App2.Models;
 using App2.ViewModels;
 using Newtonsoft.Json;
 using System;

@@ -1,9 +1,5 @@
 using _WELVOTRO.MobileCommon;
-using _WELVOTRO.MobileCommon.BarcodeReader;
-using App2.Validation;
 using App2.ViewModels;
-using App2.ViewModels.NavigationParameters;
-using Rg.Plugins.Popup.Extensions;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
@@ -37,7 +33,7 @@ namespace App2.Views
             
             scrollView.Scrolled += Scroll_Scrolled;
 
-            offerbanner.Init(OfferMiniMakers.MakeOfferMiniViewModel(issue), false, show3Buttons: true, would_like_to_show_buttons_container: false);
+            offerbanner.Init(OfferMiniMakers.MakeOfferMiniViewModel(issue), false, showOfferTexts: true, firstPage: false);
             
             pathwayControl.SetPathway(issue);
 

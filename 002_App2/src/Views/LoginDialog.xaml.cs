@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.Linq;
 using System.Net.Http;
@@ -74,7 +75,7 @@ namespace App2.Views
             {
                 Opacity = 0;
                 dialog.Scale = 1.5;
-                FadeTo(1, 250);
+                this.FadeTo(1, 250);
                 dialog.ScaleTo(1, 250);
             }
             IsVisible = isVisible;

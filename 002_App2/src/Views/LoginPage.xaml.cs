@@ -12,10 +12,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
-using static App2.Helpers.AppHelper;
-using static App2.Helpers.ServiceClient;
 using static App2.Helpers.SettingsHelper;
-using static _WELVOTRO.MobileCommon.AppEnums;
+using Application = Xamarin.Forms.Application;
 
 namespace App2.Views
 {
@@ -506,6 +504,8 @@ namespace App2.Views
 
             // Clears any pre-login warning so it does not remain visible once signed in.
             warningViewGrid.Children.Clear();
+
+            await ProceedToHomePage();
         }
 
         async void WelcomeDone(object sender, EventArgs e)

@@ -126,7 +126,7 @@ namespace App2.Views
 
             foreach (var offerAndGivenOffer in offerAndGivenOfferList)
             {
-                var control = new OfferListItem2(offerAndGivenOffer.Offer, displayPageArrow: true);
+                var control = new OfferListItem2(offerAndGivenOffer.Offer);
 
                 control.GestureRecognizers.Add(new TapGestureRecognizer()
                 {
@@ -146,7 +146,7 @@ namespace App2.Views
 
                         // The offer is opened standalone, with the group's short text as its page
                         // text.
-                        var offerPage = OfferPage.CreateOfferPage(offerAndGivenOffer.Offer, offerGroupID: null, partOfOfferGroup: false, offerPageText: offerGroup.ShortDescription, givenOffer: offerAndGivenOffer.GivenOffer);
+                        var offerPage = OfferPage.CreateOfferPage(offerAndGivenOffer.Offer, cameFromUnitID: null, firstPage: false, header: offerGroup.ShortDescription, givenOffer: offerAndGivenOffer.GivenOffer);
 
                         await Navigation.PushAsyncSingle(offerPage);
                     })

@@ -7,13 +7,12 @@ using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
-using static _WELVOTRO.MobileCommon.ServiceClient;
+using static App2.ServiceClient;
 using NavigationPage = Xamarin.Forms.NavigationPage;
 
 namespace App2.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Views\\Offers\\OfferGuidePage.xaml")]
     public partial class OfferGuidePage : ContentPage
     {
         private App2.ViewModels.OfferGuideViewModel pm;

@@ -465,7 +465,7 @@ namespace App2.Views {
 											offerMiniViewModel, _cameFromUnitID,
 											SetProcessingNavigation,
 											pathwayControlItem,
-											_contractManager: _contractManager
+											contractManager: _contractManager
 										);
 									}
 								}
@@ -786,7 +786,7 @@ namespace App2.Views {
 					SetProcessingNavigation,												// Callback when _ProcessingNavigation state changes
 					null, null,																	// Related to PathwayControlItem
 					_formManager, _bookingManager,											// Passed for next step creation
-					_contractManager: _contractManager
+					contractManager: _contractManager
 				);
 			}
 		}

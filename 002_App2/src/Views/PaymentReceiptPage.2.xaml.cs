@@ -9,7 +9,6 @@ namespace App2.Views
     using Xamarin.Forms.Xaml;
 
     [DesignTimeVisible(false)]
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PaymentReceiptPage : ContentPage
     {
         private TitleViewGrid titleViewGrid;
@@ -19,13 +18,6 @@ namespace App2.Views
         public PaymentReceiptPage()
         {
             this.InitializeComponent();
-        }
-
-        private async void ShareReceipt_Clicked(object sender, EventArgs e)
-        {
-            // When the binding context is not a PaymentReceiptViewModel, the awaited task is null
-            // and await throws.
-            await (this.BindingContext as PaymentReceiptViewModel)?.ShareReceipt();
         }
 
         private void InitializeComponent()

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using _WELVOTRO.MobileCommon;
-using App2.Models;
 using App2.ViewModels;
 using App2.Views.NavigationBar;
 using FFImageLoading.Forms;

@@ -43,7 +43,7 @@ namespace App2.Views
             // Time of day as a TimeSpan since midnight, which the TimePicker expects.
             editor_testtime.Time = DateTime.Now - DateTime.Now.Date;
 
-            residentPersonalNumberInfoLabel.Text = App.Current.ResidentProfile.PersonalNumber.FormatPnr();
+            residentPersonalNumberInfoLabel.Text = AppHelper.FormatPnr(App.Current.ResidentProfile.PersonalNumber);
             residentNameInfoLabel.Text = App.Current.ResidentProfile.FirstName + " " + App.Current.ResidentProfile.LastName;
         }
 		#endregion

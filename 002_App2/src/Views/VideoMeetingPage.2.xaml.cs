@@ -10,8 +10,6 @@ using System.Threading.Tasks;
 using System.Timers;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static App2.ViewModels.StartVideoMeetingViewModel;
-using static App2.Views.CameraView;
 
 namespace App2.Views
 {
@@ -64,7 +62,7 @@ namespace App2.Views
 
         private void ChatInit()
         {
-            this.chatView = new ChatView(this.chatViewModel, true, false, canSendAttachment: true, false, null);
+            this.chatView = new ChatView(this.chatViewModel, true, false, adjustForKeyboardChangesOnAndroid: true, false, null);
             this.chatViewContainer.Children.Add(this.chatView);
         }
 

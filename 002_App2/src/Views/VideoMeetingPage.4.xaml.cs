@@ -4,7 +4,6 @@ using static System.Diagnostics.Debug;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Threading.Tasks;
-using App2.Views.Popup;
 using App2.ViewModels;
 
 using FFImageLoading;
@@ -14,7 +13,6 @@ using Xamarin.Forms;
 using Xamarin.Essentials;
 using Rg.Plugins.Popup.Services;
 
-using App2.MVVM;
 
 namespace App2.Views {
     public partial class VideoMeetingPage : ContentPage, INotifyPropertyChanged {

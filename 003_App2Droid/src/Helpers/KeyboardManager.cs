@@ -14,6 +14,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(App2.Droid.Helpers.KeyboardManager))]
 namespace App2.Droid.Helpers
 {
     /// <summary>

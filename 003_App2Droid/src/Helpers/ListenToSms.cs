@@ -7,6 +7,7 @@ using App2.Dependensies;
 using App2.Interface;
 using App2.UserControles;
 using Xamarin.Forms;
+using Application = Android.App.Application;
 
 [assembly: Dependency(typeof(App2.Droid.Helpers.ListenToSms))]
 namespace App2.Droid.Helpers

@@ -11,6 +11,7 @@ using Android.Views;
 using SearchView = Android.Widget.SearchView;
 using Exception = System.Exception;
 
+[assembly: Xamarin.Forms.Dependency(typeof(App2.Droid.Helpers.NotificationSettings))]
 namespace App2.Droid.Helpers
 {
     public class NotificationSettings : INotificationSettings

@@ -13,6 +13,7 @@ using System;
 using System.ComponentModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
+using Color = Xamarin.Forms.Color;
 
 [assembly: ExportRenderer(typeof(GradientColorStack), typeof(GradientColorStackRenderer))]
 namespace App2.Droid.Renderers

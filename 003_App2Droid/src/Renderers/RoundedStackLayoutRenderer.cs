@@ -5,6 +5,7 @@ using Xamarin.Forms.Platform.Android;
 using App2.Views;
 using Xamarin.Forms;
 using App2.Droid.Renderers;
+using View = Android.Views.View;
 
 [assembly: ExportRenderer(typeof(RoundedStackLayout), typeof(RoundedStackLayoutRenderer))]
 namespace App2.Droid.Renderers

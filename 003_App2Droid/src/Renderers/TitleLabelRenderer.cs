@@ -1,6 +1,7 @@
 using Android.Content;
 using App2.Droid.Renderers;
 using App2.Views;
+using App2.Views.NavigationBar;
 using AView = Android.Views.View;
 using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms;

@@ -2,7 +2,7 @@ using Xamarin.Forms;
 
 namespace App2.Views
 {
-    public partial class DropInPage : ContentPage
+    public class TitleDoneButton : Label
     {
     }
 }

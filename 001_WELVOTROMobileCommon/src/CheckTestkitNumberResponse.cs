@@ -1,0 +1,16 @@
+using System.Runtime.Serialization;
+
+namespace _WELVOTRO.MobileCommon
+{
+    /// <summary>
+    /// Outcome is carried by the base Response only.
+    /// </summary>
+    [DataContract]
+    public class CheckTestkitNumberResponse : Response
+    {
+        public CheckTestkitNumberResponse()
+        {
+            Result = new Result();
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace App2
+{
+    public interface INotificationSettings
+    {
+        bool GetApplicationNotificationsAreOn();
+        void OpenAppNotificationSettings();
+        void SetBadgeNumber(int badgeNumber);
+    }
+}

@@ -1,0 +1,8 @@
+namespace App2
+{
+    public interface IRotationController
+    {
+        void EnableRotation();
+        void DisableRotation();
+    }
+}

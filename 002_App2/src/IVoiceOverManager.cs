@@ -1,0 +1,10 @@
+namespace App2
+{
+    /// <summary>
+    /// Whether the phone's screen reader is on.
+    /// </summary>
+    public interface IVoiceOverManager
+    {
+        bool IsVoiceOverEnabled();
+    }
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace App2.Interface
+{
+    public interface IToast
+    {
+        void LongAlertFromPushData(IDictionary<string, object> data);
+        void LongAlert(string message);
+        void ShortAlert(string message);
+    }
+}

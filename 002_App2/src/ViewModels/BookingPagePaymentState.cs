@@ -1,0 +1,14 @@
+namespace App2.ViewModels
+{
+    /// <summary>
+    /// What the payment row of the booking page shows.
+    /// </summary>
+    public enum BookingPagePaymentState
+    {
+        FetchingPaymentInfo,
+        FetchingPaymentInfoError,
+        FeeInfo,
+        ReceiptInfo,
+        CheckInNotAllowed,
+    }
+}

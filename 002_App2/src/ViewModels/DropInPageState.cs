@@ -1,0 +1,13 @@
+namespace App2.ViewModels
+{
+    public enum DropInPageState
+    {
+        NotInQueue,
+        AlreadyInQueue,
+        WaitingInQueue,
+        MeetingIsStarted,
+        MeetingIsHandled,
+        CancelledByResident,
+        QueueClosed,
+    }
+}

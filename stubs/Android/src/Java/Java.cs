@@ -1,0 +1,54 @@
+// Stand-in for Mono.Android's Java bindings (Java.Lang.Object, Java.Interop.ExportAttribute): plain .NET
+// objects here, since there is no Java VM behind them.
+using System;
+
+namespace Java.Lang
+{
+    /// <summary>Base of every bound Android object.</summary>
+    public class Object : IDisposable
+    {
+        public bool IsDisposed { get; private set; }
+
+        public void Dispose()
+        {
+            if (!IsDisposed)
+            {
+                IsDisposed = true;
+                Dispose(true);
+            }
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+        }
+    }
+}
+
+namespace Java.Interop
+{
+    /// <summary>Exports a method to Java under the given name (the web view's script bridge calls it).</summary>
+    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Constructor)]
+    public sealed class ExportAttribute : Attribute
+    {
+        public ExportAttribute(string name)
+        {
+            Name = name;
+        }
+
+        public string Name { get; }
+    }
+}
+
+namespace Java.Nio
+{
+    internal static class Namespace
+    {
+    }
+}
+
+namespace Java.Text
+{
+    internal static class Namespace
+    {
+    }
+}

@@ -1,0 +1,223 @@
+// Stand-in: the phone's main (UI) thread. One queue of work on one thread that the host pumps: Forms
+// code, Device timers, BeginInvokeOnMainThread and the continuations of async page code (through the
+// SynchronizationContext installed on that thread) all run here, one at a time, as on Android's looper.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Threading;
+
+namespace StandIn
+{
+    public sealed class MainLoop : SynchronizationContext
+    {
+        private static readonly MainLoop instance = new MainLoop();
+        private static readonly object gate = new object();
+        private static readonly Queue<Action> queue = new Queue<Action>();
+        private static readonly List<Timer> timers = new List<Timer>();
+        private static readonly Stopwatch clock = Stopwatch.StartNew();
+        private static long lastWork;
+        private static bool workSinceIdle = true;
+
+        private MainLoop()
+        {
+        }
+
+        /// <summary>The main thread: the one that last called Attach (the host's, or a test's).</summary>
+        public static Thread Thread { get; private set; }
+
+        public static bool IsMainThread => Thread.CurrentThread == Thread;
+
+        /// <summary>True while an animation ticker runs; the loop is not idle then.</summary>
+        public static bool Animating { get; set; }
+
+        /// <summary>Runs each time the queue has emptied after work (Android's idle handlers): the screen syncs here.</summary>
+        public static event Action Idle;
+
+        /// <summary>Exceptions thrown by work on the loop (an app crash on a phone), in order; each is also printed.</summary>
+        public static List<Exception> Errors { get; } = new List<Exception>();
+
+        /// <summary>Makes the calling thread the main thread and installs the loop's SynchronizationContext on it.
+        /// The lifecycle calls, Forms.Init and the pumps call it; run them all on one thread.</summary>
+        public static void Attach()
+        {
+            Thread = Thread.CurrentThread;
+            SetSynchronizationContext(instance);
+        }
+
+        /// <summary>Queues work for the main thread.</summary>
+        public static void Post(Action action)
+        {
+            lock (gate)
+            {
+                queue.Enqueue(action);
+                workSinceIdle = true;
+                Monitor.PulseAll(gate);
+            }
+        }
+
+        /// <summary>Runs the work now when on the main thread, else queues it.</summary>
+        public static void Invoke(Action action)
+        {
+            if (IsMainThread)
+            {
+                action();
+            }
+            else
+            {
+                Post(action);
+            }
+        }
+
+        /// <summary>Calls the callback on the main thread every interval for as long as it returns true.</summary>
+        public static void StartTimer(TimeSpan interval, Func<bool> callback)
+        {
+            lock (gate)
+            {
+                timers.Add(new Timer { Interval = interval.Ticks / TimeSpan.TicksPerMillisecond, Due = clock.ElapsedMilliseconds + interval.Ticks / TimeSpan.TicksPerMillisecond, Callback = callback });
+                Monitor.PulseAll(gate);
+            }
+        }
+
+        /// <summary>Pumps until the app is idle: nothing queued, no animation, and no new work for `quiet`
+        /// (default 250 ms, the time a reply from the local backend may take); at most `max` (default 30 s).</summary>
+        public static void RunUntilIdle(TimeSpan? quiet = null, TimeSpan? max = null)
+        {
+            long quietMs = (long)(quiet ?? TimeSpan.FromMilliseconds(250)).TotalMilliseconds;
+            long end = clock.ElapsedMilliseconds + (long)(max ?? TimeSpan.FromSeconds(30)).TotalMilliseconds;
+            lastWork = clock.ElapsedMilliseconds;
+            Pump(() => clock.ElapsedMilliseconds >= end || (!Animating && clock.ElapsedMilliseconds - lastWork >= quietMs));
+        }
+
+        /// <summary>Pumps for the given time (the touchscreen's `wait`), running work and timers as they fall due.</summary>
+        public static void Run(TimeSpan duration)
+        {
+            long end = clock.ElapsedMilliseconds + (long)duration.TotalMilliseconds;
+            Pump(() => clock.ElapsedMilliseconds >= end);
+        }
+
+        private static void Pump(Func<bool> done)
+        {
+            Attach();
+            // What the caller did before pumping (a tap, a lifecycle call) is work the idle handlers must see.
+            workSinceIdle = true;
+            while (true)
+            {
+                Action work = null;
+                Timer due = null;
+                lock (gate)
+                {
+                    if (queue.Count > 0)
+                    {
+                        work = queue.Dequeue();
+                    }
+                    else
+                    {
+                        long now = clock.ElapsedMilliseconds;
+                        foreach (var timer in timers)
+                        {
+                            if (timer.Due <= now && (due == null || timer.Due < due.Due))
+                            {
+                                due = timer;
+                            }
+                        }
+                        if (due == null && workSinceIdle)
+                        {
+                            workSinceIdle = false;
+                            work = () => Idle?.Invoke();
+                        }
+                        else if (due == null)
+                        {
+                            if (done())
+                            {
+                                return;
+                            }
+                            long wait = 20;
+                            foreach (var timer in timers)
+                            {
+                                wait = Math.Min(wait, Math.Max(1, timer.Due - now));
+                            }
+                            Monitor.Wait(gate, TimeSpan.FromMilliseconds(wait));
+                            continue;
+                        }
+                    }
+                }
+                if (work != null)
+                {
+                    lastWork = clock.ElapsedMilliseconds;
+                    Execute(work);
+                }
+                else
+                {
+                    bool again = false;
+                    Execute(() => again = due.Callback());
+                    lock (gate)
+                    {
+                        workSinceIdle = true;
+                        if (again)
+                        {
+                            due.Due = clock.ElapsedMilliseconds + due.Interval;
+                        }
+                        else
+                        {
+                            timers.Remove(due);
+                        }
+                    }
+                }
+            }
+        }
+
+        private static void Execute(Action work)
+        {
+            try
+            {
+                work();
+            }
+            catch (Exception e)
+            {
+                Errors.Add(e);
+                Console.Error.WriteLine("main loop: " + e);
+            }
+        }
+
+        public override void Post(SendOrPostCallback d, object state)
+        {
+            Post(() => d(state));
+        }
+
+        public override void Send(SendOrPostCallback d, object state)
+        {
+            if (IsMainThread)
+            {
+                d(state);
+                return;
+            }
+            using (var finished = new ManualResetEventSlim())
+            {
+                Post(() =>
+                {
+                    try
+                    {
+                        d(state);
+                    }
+                    finally
+                    {
+                        finished.Set();
+                    }
+                });
+                finished.Wait();
+            }
+        }
+
+        public override SynchronizationContext CreateCopy()
+        {
+            return this;
+        }
+
+        private class Timer
+        {
+            public long Interval;
+            public long Due;
+            public Func<bool> Callback;
+        }
+    }
+}
