@@ -58,7 +58,7 @@ namespace Backend
             state.MapCheckout(app);
             state.MapVideo(app);
             // The web shell's start page: the web app itself can't be had here.
-            app.MapGet("/web/{**path}", () => Results.Content("<html><body><h1>Webbappen</h1><p>Webbappen finns inte i den här miljön.</p></body></html>", "text/html; charset=utf-8"));
+            app.MapGet("/aoweb/{**path}", () => Results.Content("<html><body><h1>Webbappen</h1><p>Webbappen finns inte i den här miljön.</p></body></html>", "text/html; charset=utf-8"));
             return app;
         }
 

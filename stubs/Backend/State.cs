@@ -119,6 +119,7 @@ namespace Backend
             if (!Residents.TryGetValue(pnr, out var resident))
                 Residents[pnr] = resident = new Resident { Profile = new GetResidentProfileResponse { ResidentProfileID = NewID(), PersonalNumber = pnr, FirstName = "Test", LastName = "Testsson" } };
             resident.Profile.ResidentProfileRelationList ??= new();
+            resident.Profile.ListedAtUnit ??= new ListedAtUnit();
             return resident;
         }
 

@@ -150,8 +150,9 @@ namespace StandIn
         }
 
         /// <summary>The elements on screen under root, in order (parents before children): inside navigation and
-        /// tabs only the shown page, and in a list view its rows (group headers and cells).</summary>
-        public static IEnumerable<Element> Elements(Element root)
+        /// tabs only the shown page, and in a list view its rows (group headers and cells). With hidden, also the
+        /// elements that are not visible (they have renderers all the same).</summary>
+        public static IEnumerable<Element> Elements(Element root, bool hidden = false)
         {
             yield return root;
             IEnumerable<Element> children;
@@ -175,11 +176,11 @@ namespace StandIn
             }
             foreach (var child in children.Where(c => c != null).ToList())
             {
-                if (child is VisualElement visual && !visual.IsVisible)
+                if (child is VisualElement visual && !visual.IsVisible && !hidden)
                 {
                     continue;
                 }
-                foreach (var element in Elements(child))
+                foreach (var element in Elements(child, hidden))
                 {
                     yield return element;
                 }
@@ -221,9 +222,9 @@ namespace StandIn
         }
 
         /// <summary>Brings the screen up to date with the app: lays the shown pages out to the screen, creates the
-        /// registered renderer for each element that came on screen, disposes those whose element left the app's
-        /// pages, places the renderers' views, ends the layout pass, and tells pages that came on or went off
-        /// screen (Appearing, Disappearing). Runs whenever the main loop goes idle.</summary>
+        /// registered renderer for each element that came on screen (hidden ones too, as on Android), disposes those
+        /// whose element left the app's pages, places the renderers' views, ends the layout pass, and tells pages
+        /// that came on or went off screen (Appearing, Disappearing). Runs whenever the main loop goes idle.</summary>
         public static void Sync()
         {
             if (Activity == null)
@@ -240,7 +241,7 @@ namespace StandIn
                 {
                     page.Layout(new Rectangle(0, 0, width, height));
                 }
-                foreach (var element in Elements(page).OfType<VisualElement>())
+                foreach (var element in Elements(page, true).OfType<VisualElement>())
                 {
                     shown.Add(element);
                     element.IsPlatformEnabled = true;

@@ -1,0 +1,361 @@
+// Stand-in for the finger on the phone's touchscreen and for Android's part in a touch: one method per
+// command of the host's standard input (screen, tap, hold, type, pick, answer, back, open, js, wait).
+// A tap or long press lands on the element's renderer where 003 has one that takes it, else goes
+// through Forms (tap gesture, button, list row); each command then lets the app run until it is idle.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using App2.Droid;
+using StandIn;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+
+namespace AndroidHost
+{
+    public class Touchscreen
+    {
+        private readonly MainActivity activity;
+
+        public Touchscreen(MainActivity activity)
+        {
+            this.activity = activity;
+        }
+
+        /// <summary>Runs one command line; returns what it prints (null when nothing).</summary>
+        public string Run(string line)
+        {
+            var (command, rest) = Split(line.Trim());
+            switch (command)
+            {
+                case "":
+                    return null;
+                case "screen":
+                    return Screen();
+                case "tap":
+                    Tap(rest);
+                    return null;
+                case "hold":
+                    Hold(rest);
+                    return null;
+                case "type":
+                    var (input, text) = Split(rest);
+                    Type(input, text);
+                    return null;
+                case "pick":
+                    var (picker, item) = Split(rest);
+                    Pick(picker, item);
+                    return null;
+                case "answer":
+                    Answer(rest);
+                    return null;
+                case "back":
+                    Back();
+                    return null;
+                case "open":
+                    Open(rest);
+                    return null;
+                case "js":
+                    var (name, data) = Split(rest);
+                    Js(name, data == "" ? null : data);
+                    return null;
+                case "wait":
+                    Wait(double.Parse(rest, CultureInfo.InvariantCulture));
+                    return null;
+                default:
+                    throw new ArgumentException("unknown command " + command);
+            }
+        }
+
+        /// <summary>What the screen shows: the page's title, the tab bar and toolbar, the text of its labels, buttons,
+        /// entries, pickers, list rows and web view in order, and an alert or action sheet on top.</summary>
+        public string Screen()
+        {
+            MainLoop.Attach();
+            var page = StandIn.Screen.CurrentPage;
+            var lines = new List<string> { "== " + (string.IsNullOrEmpty(page?.Title) ? page?.GetType().Name : page.Title) + " ==" };
+            foreach (var tabs in Ancestors(page).OfType<TabbedPage>())
+            {
+                lines.Add("tabs: " + string.Join(" | ", tabs.Children.Select(c => c == tabs.CurrentPage ? "[" + c.Title + "]" : c.Title)));
+            }
+            var toolbar = Ancestors(page).OfType<Page>().SelectMany(p => p.ToolbarItems).Select(t => t.Text).ToList();
+            if (toolbar.Count > 0)
+            {
+                lines.Add("toolbar: " + string.Join(" | ", toolbar));
+            }
+            foreach (var element in OnScreen().Where(e => !Ancestors(e).OfType<VisualElement>().Any(v => v.Opacity == 0)))
+            {
+                string text = Text(element), name = element.StyleId == null ? "" : element.StyleId + " ";
+                switch (element)
+                {
+                    case Button _:
+                        lines.Add("  [" + text + "]");
+                        break;
+                    case InputView input:
+                        lines.Add($"  {name}\"{text}\" ({input.Placeholder})");
+                        break;
+                    case Picker picker:
+                        lines.Add($"  {name}({picker.Title}): {text} <{string.Join(" | ", picker.Items)}>");
+                        break;
+                    case Xamarin.Forms.WebView web:
+                        lines.Add("  web: " + ((Platform.GetRenderer(web) as WebViewRenderer)?.Control.Url ?? (web.Source as UrlWebViewSource)?.Url));
+                        break;
+                    case View view when text == null && !string.IsNullOrEmpty(AutomationProperties.GetName(view)):
+                        // A view known by its accessible name only (a box or row that takes taps).
+                        lines.Add("  <" + Clean(AutomationProperties.GetName(view)) + ">");
+                        break;
+                    default:
+                        if (!string.IsNullOrWhiteSpace(text))
+                        {
+                            lines.Add("  " + text);
+                        }
+                        break;
+                }
+            }
+            foreach (var alert in StandIn.Screen.Alerts)
+            {
+                lines.Add($"{alert.Kind} \"{alert.Title}\": {alert.Message} " + string.Concat(alert.Buttons.Select(b => "[" + b + "]")));
+            }
+            return string.Join(Environment.NewLine, lines);
+        }
+
+        /// <summary>A tap on the element whose text or x:Name is `text` (a tab or toolbar item by its title).</summary>
+        public void Tap(string text)
+        {
+            Touch(text, false);
+        }
+
+        /// <summary>A long press, found and delivered as a tap.</summary>
+        public void Hold(string text)
+        {
+            Touch(text, true);
+        }
+
+        /// <summary>Types the text into the entry, editor or search bar with this x:Name or placeholder.</summary>
+        public void Type(string name, string text)
+        {
+            MainLoop.Attach();
+            var input = (InputView)Find(name, e => e is InputView input && (e.StyleId == name || input.Placeholder == name));
+            SetFocus(input, true);
+            input.Text = text;
+            MainLoop.RunUntilIdle();
+        }
+
+        /// <summary>Opens the picker with this x:Name or title, chooses the item and closes it.</summary>
+        public void Pick(string name, string item)
+        {
+            MainLoop.Attach();
+            var picker = (Picker)Find(name, e => e is Picker p && (e.StyleId == name || p.Title == name));
+            int index = picker.Items.IndexOf(item);
+            if (!picker.IsEnabled || index < 0)
+            {
+                throw new InvalidOperationException(picker.IsEnabled ? name + " has no item " + item : name + " is disabled");
+            }
+            SetFocus(picker, true);
+            picker.SelectedIndex = index;
+            SetFocus(picker, false);
+            MainLoop.RunUntilIdle();
+        }
+
+        /// <summary>Presses the button of the shown alert or action sheet (or answers a prompt with the text).</summary>
+        public void Answer(string text)
+        {
+            MainLoop.Attach();
+            (StandIn.Screen.Alert ?? throw new InvalidOperationException("no alert is shown")).Answer(text);
+            MainLoop.RunUntilIdle();
+        }
+
+        public void Back()
+        {
+            MainLoop.Attach();
+            Lifecycle.Back(activity);
+            MainLoop.RunUntilIdle();
+        }
+
+        /// <summary>A link opened on the phone that leads to the app (OnNewIntent).</summary>
+        public void Open(string url)
+        {
+            MainLoop.Attach();
+            Lifecycle.NewIntent(activity, Lifecycle.ViewIntent(url));
+            MainLoop.RunUntilIdle();
+        }
+
+        /// <summary>The page in the web view on screen calls the app's script bridge, as invoke4USAppAction(name, data) does.</summary>
+        public void Js(string name, string data)
+        {
+            MainLoop.Attach();
+            var web = OnScreen().OfType<Xamarin.Forms.WebView>().Select(w => (Platform.GetRenderer(w) as WebViewRenderer)?.Control)
+                .FirstOrDefault(c => c != null && c.JavascriptInterfaces.ContainsKey("jsBridge"))
+                ?? throw new InvalidOperationException("no web page with the app's script bridge is shown");
+            web.CallJavascriptInterface("jsBridge", "invokeAction", System.Text.Json.JsonSerializer.Serialize(new { name, args = data }));
+            MainLoop.RunUntilIdle();
+        }
+
+        public void Wait(double seconds)
+        {
+            MainLoop.Run(TimeSpan.FromSeconds(seconds));
+            MainLoop.RunUntilIdle();
+        }
+
+        private void Touch(string text, bool hold)
+        {
+            MainLoop.Attach();
+            var tabs = Ancestors(StandIn.Screen.CurrentPage).OfType<TabbedPage>().FirstOrDefault(t => t.Children.Any(c => c.Title == text));
+            var item = Ancestors(StandIn.Screen.CurrentPage).OfType<Page>().SelectMany(p => p.ToolbarItems).FirstOrDefault(t => t.Text == text);
+            if (tabs != null && !hold)
+            {
+                tabs.CurrentPage = tabs.Children.First(c => c.Title == text);
+            }
+            else if (item != null && !hold)
+            {
+                ((IMenuItemController)item).Activate();
+            }
+            else
+            {
+                var element = Find(text, e => Text(e) == text || e.StyleId == text || AutomationProperties.GetName(e) == text);
+                // A view that lets touches through: the finger lands on what lies under its middle.
+                if (Ancestors(element).OfType<VisualElement>().Any(v => v.InputTransparent))
+                {
+                    var bounds = Bounds(element);
+                    element = OnScreen().OfType<View>().LastOrDefault(v => !Ancestors(v).OfType<VisualElement>().Any(a => a.InputTransparent) && Bounds(v).Contains(bounds.Center)) ?? element;
+                }
+                if (!Press(element, hold))
+                {
+                    throw new InvalidOperationException("nothing takes the " + (hold ? "long press" : "tap") + " on " + text);
+                }
+            }
+            MainLoop.RunUntilIdle();
+        }
+
+        /// <summary>Delivers the touch to the element or, when it doesn't take it, to the nearest parent that does.</summary>
+        private static bool Press(Element element, bool hold)
+        {
+            for (var e = element; e != null && !(e is Page); e = e.Parent)
+            {
+                if (e is VisualElement visual && !visual.IsEnabled)
+                {
+                    return false;
+                }
+                if (e is VisualElement touched && (hold ? StandIn.Screen.Hold(touched) : StandIn.Screen.Tap(touched)))
+                {
+                    return true;
+                }
+                if (hold)
+                {
+                    continue;
+                }
+                var taps = (e as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
+                if (taps?.Count > 0)
+                {
+                    taps.ForEach(t => t.SendTapped((View)e));
+                    return true;
+                }
+                if (e is Button button)
+                {
+                    ((IButtonController)button).SendClicked();
+                    return true;
+                }
+                if (e is Cell cell && cell.Parent is ListView list)
+                {
+                    var items = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+                    var (group, index) = list.IsGroupingEnabled ? items.GetGroupAndIndexOfItem(cell.BindingContext).ToValueTuple() : (-1, items.GetGlobalIndexOfItem(cell.BindingContext));
+                    if (index >= 0)
+                    {
+                        if (group >= 0)
+                        {
+                            list.NotifyRowTapped(group, index, cell);
+                        }
+                        else
+                        {
+                            list.NotifyRowTapped(index, cell);
+                        }
+                        return true;
+                    }
+                }
+            }
+            return false;
+        }
+
+        private static IEnumerable<Element> OnScreen()
+        {
+            return StandIn.Screen.Pages.SelectMany(p => StandIn.Screen.Elements(p)).ToList();
+        }
+
+        /// <summary>The first element on screen that fits, else throws.</summary>
+        private static Element Find(string text, Func<Element, bool> fits)
+        {
+            return OnScreen().FirstOrDefault(fits) ?? throw new InvalidOperationException("nothing on screen is called " + text);
+        }
+
+        private static IEnumerable<Element> Ancestors(Element element)
+        {
+            for (var e = element; e != null; e = e.Parent)
+            {
+                yield return e;
+            }
+        }
+
+        /// <summary>The element's place on the page, in device-independent units.</summary>
+        private static Rectangle Bounds(Element element)
+        {
+            var view = (VisualElement)element;
+            double x = 0, y = 0;
+            foreach (var v in Ancestors(view).TakeWhile(a => !(a is Page)).OfType<VisualElement>())
+            {
+                x += v.X + v.TranslationX - ((v.Parent as ScrollView)?.ScrollX ?? 0);
+                y += v.Y + v.TranslationY - ((v.Parent as ScrollView)?.ScrollY ?? 0);
+            }
+            return new Rectangle(x, y, view.Width, view.Height);
+        }
+
+        /// <summary>The text the element shows (null for an element that shows none).</summary>
+        private static string Text(Element element)
+        {
+            string text = element switch
+            {
+                Label label => label.FormattedText?.ToString() ?? label.Text,
+                Button button => button.Text ?? "",
+                InputView input => input.Text ?? "",
+                Picker picker => picker.SelectedIndex >= 0 ? picker.Items[picker.SelectedIndex] : "",
+                TextCell cell => string.IsNullOrEmpty(cell.Detail) ? cell.Text : cell.Text + " — " + cell.Detail,
+                _ => null,
+            };
+            return text == null ? null : Clean(text);
+        }
+
+        /// <summary>The text without icon-font glyphs, its lines indented.</summary>
+        private static string Clean(string text)
+        {
+            return new string(text.Where(c => c < '\uE000' || c > '\uF8FF').ToArray()).Trim().Replace("\n", "\n    ");
+        }
+
+        /// <summary>Focus as the view's renderer gives it; without one, as Android's view would.</summary>
+        private static void SetFocus(VisualElement view, bool focus)
+        {
+            if (focus)
+            {
+                view.Focus();
+            }
+            else
+            {
+                view.Unfocus();
+            }
+            if (view.IsFocused != focus)
+            {
+                ((IElementController)view).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, focus);
+            }
+        }
+
+        /// <summary>The first word (or "quoted words") of the line and the rest.</summary>
+        private static (string, string) Split(string line)
+        {
+            if (line.StartsWith("\""))
+            {
+                int end = line.IndexOf('"', 1);
+                return end < 0 ? (line.Substring(1), "") : (line.Substring(1, end - 1), line.Substring(end + 1).Trim());
+            }
+            int space = line.IndexOf(' ');
+            return space < 0 ? (line, "") : (line.Substring(0, space), line.Substring(space + 1).Trim());
+        }
+    }
+}
