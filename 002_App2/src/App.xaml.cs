@@ -229,7 +229,8 @@ namespace App2
                     new HomePage(),
                     new UnitsPage(),
                     new IssuesPage { Title = "Ärenden" },
-                    new ProfilePage(),
+                    // In a navigation page, as adding a child is pushed from it and pops back.
+                    new NavigationPage(new ProfilePage()) { Title = "Profil" },
                 }
             };
             Current.MainPage = tabs;

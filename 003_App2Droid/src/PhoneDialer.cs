@@ -5,10 +5,17 @@ using Android.Net;
 using Android.Telephony;
 using Android.Views;
 
+[assembly: Xamarin.Forms.Dependency(typeof(App2.Droid.PhoneDialer))]
 namespace App2.Droid
 {
-    public class PhoneDialer
+    public class PhoneDialer : IDialer
     {
+        /// <summary>IDialer: opens the phone's dialer with the number, from the app's activity.</summary>
+        public void Dial(string number)
+        {
+            Dial(number, MainActivity.Instance.Window.DecorView);
+        }
+
         public bool Dial(string number, Android.Views.View fromView)
         {
             var context = fromView.Context;

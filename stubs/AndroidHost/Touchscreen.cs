@@ -57,8 +57,7 @@ namespace AndroidHost
                     return null;
                 case "js":
                     var (name, data) = Split(rest);
-                    Js(name, data == "" ? null : data);
-                    return null;
+                    return Js(name, data == "" ? null : data) is string answer ? "= " + answer : null;
                 case "wait":
                     Wait(double.Parse(rest, CultureInfo.InvariantCulture));
                     return null;
@@ -98,10 +97,22 @@ namespace AndroidHost
                         lines.Add($"  {name}({picker.Title}): {text} <{string.Join(" | ", picker.Items)}>");
                         break;
                     case Xamarin.Forms.WebView web:
-                        lines.Add("  web: " + ((Platform.GetRenderer(web) as WebViewRenderer)?.Control.Url ?? (web.Source as UrlWebViewSource)?.Url));
+                        var control = (Platform.GetRenderer(web) as WebViewRenderer)?.Control;
+                        lines.Add("  web: " + (control?.Url ?? (web.Source as UrlWebViewSource)?.Url));
+                        // What the app said to a page whose script talks with it, shortened.
+                        if (control?.JavascriptInterfaces.Count > 0)
+                        {
+                            lines.AddRange(control.Scripts.Select(m => "    page ran: " + (m.Length > 120 ? m.Substring(0, 120) + "…" : m)));
+                        }
+                        // A page the app wrote itself (HTML from markdown): its text.
+                        string pageText = control?.Html == null ? "" : System.Text.RegularExpressions.Regex.Replace(System.Text.RegularExpressions.Regex.Replace(System.Text.RegularExpressions.Regex.Replace(control.Html, "(?s)<head>.*?</head>|<script\\b.*?</script>|</?(strong|em|code|a)\\b[^>]*>", ""), "<[^>]+>", " "), @"\s+", " ").Trim();
+                        if (pageText != "")
+                        {
+                            lines.Add("    page: " + System.Net.WebUtility.HtmlDecode(pageText));
+                        }
                         break;
-                    case View view when text == null && !string.IsNullOrEmpty(AutomationProperties.GetName(view)):
-                        // A view known by its accessible name only (a box or row that takes taps).
+                    case View view when string.IsNullOrEmpty(text) && !string.IsNullOrEmpty(AutomationProperties.GetName(view)):
+                        // A view known by its accessible name only (a box or row that takes taps, an icon).
                         lines.Add("  <" + Clean(AutomationProperties.GetName(view)) + ">");
                         break;
                     default:
@@ -135,7 +146,10 @@ namespace AndroidHost
         public void Type(string name, string text)
         {
             MainLoop.Attach();
-            var input = (InputView)Find(name, e => e is InputView input && (e.StyleId == name || input.Placeholder == name));
+            var input = (InputView)(OnScreen().FirstOrDefault(e => e is InputView input && (e.StyleId == name || input.Placeholder == name))
+                // A placeholder that is a label laid over the input: the finger lands on the input under it.
+                ?? OnScreen().OfType<InputView>().LastOrDefault(i => Bounds(i).Contains(Bounds(Find(name, e => e is Label && Text(e) == name)).Center))
+                ?? Find(name, e => false));
             SetFocus(input, true);
             input.Text = text;
             MainLoop.RunUntilIdle();
@@ -180,15 +194,35 @@ namespace AndroidHost
             MainLoop.RunUntilIdle();
         }
 
-        /// <summary>The page in the web view on screen calls the app's script bridge, as invoke4USAppAction(name, data) does.</summary>
-        public void Js(string name, string data)
+        /// <summary>The page in the web view on screen calls the app's script bridge: as invoke4USAppFunction(name, data)
+        /// does, and where the app has no such function (its answer is empty), as invoke4USAppAction(name, data) does.
+        /// Returns the function's answer as the page reads it (decoded), or null for an action.</summary>
+        public string Js(string name, string data)
         {
             MainLoop.Attach();
-            var web = OnScreen().OfType<Xamarin.Forms.WebView>().Select(w => (Platform.GetRenderer(w) as WebViewRenderer)?.Control)
+            // A page's scripts run also while its web view is hidden (a checkout still loading).
+            var web = StandIn.Screen.Pages.SelectMany(p => StandIn.Screen.Elements(p, true)).OfType<Xamarin.Forms.WebView>().Select(w => (Platform.GetRenderer(w) as WebViewRenderer)?.Control)
                 .FirstOrDefault(c => c != null && c.JavascriptInterfaces.ContainsKey("jsBridge"))
                 ?? throw new InvalidOperationException("no web page with the app's script bridge is shown");
-            web.CallJavascriptInterface("jsBridge", "invokeAction", System.Text.Json.JsonSerializer.Serialize(new { name, args = data }));
+            string call = System.Text.Json.JsonSerializer.Serialize(new { name, args = data });
+            // The app logs a miss of the probe for a function; that line is no call of the page's, so it is not shown.
+            var log = Console.Out;
+            Console.SetOut(System.IO.TextWriter.Null);
+            string answer;
+            try
+            {
+                answer = web.CallJavascriptInterface("jsBridge", "invokeFunction", call);
+            }
+            finally
+            {
+                Console.SetOut(log);
+            }
+            if (answer == "")
+            {
+                web.CallJavascriptInterface("jsBridge", "invokeAction", call);
+            }
             MainLoop.RunUntilIdle();
+            return answer == "" ? null : System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(answer));
         }
 
         public void Wait(double seconds)
@@ -212,14 +246,18 @@ namespace AndroidHost
             }
             else
             {
-                var element = Find(text, e => Text(e) == text || e.StyleId == text || AutomationProperties.GetName(e) == text);
+                var element = OnScreen().FirstOrDefault(e => Text(e) == text || e.StyleId == text || AutomationProperties.GetName(e) == text)
+                    // A row known by a name or text of several lines (a title and its description) is found by one of them.
+                    ?? Find(text, e => (AutomationProperties.GetName(e) ?? Text(e) ?? "").Split('\n').Any(l => l.Trim() == text));
                 // A view that lets touches through: the finger lands on what lies under its middle.
+                var bounds = Bounds(element);
+                var top = OnScreen().OfType<View>().LastOrDefault(v => !Ancestors(v).OfType<VisualElement>().Any(a => a.InputTransparent) && Bounds(v).Contains(bounds.Center));
                 if (Ancestors(element).OfType<VisualElement>().Any(v => v.InputTransparent))
                 {
-                    var bounds = Bounds(element);
-                    element = OnScreen().OfType<View>().LastOrDefault(v => !Ancestors(v).OfType<VisualElement>().Any(a => a.InputTransparent) && Bounds(v).Contains(bounds.Center)) ?? element;
+                    element = top ?? element;
                 }
-                if (!Press(element, hold))
+                // A view that takes no touch itself, under one that does (a row's tap layer): the finger lands on that.
+                if (!Press(element, hold) && (top == null || !Press(top, hold)))
                 {
                     throw new InvalidOperationException("nothing takes the " + (hold ? "long press" : "tap") + " on " + text);
                 }
@@ -281,10 +319,17 @@ namespace AndroidHost
             return StandIn.Screen.Pages.SelectMany(p => StandIn.Screen.Elements(p)).ToList();
         }
 
-        /// <summary>The first element on screen that fits, else throws.</summary>
+        /// <summary>The first element on screen that fits, else throws; like a finger, it waits a few seconds for
+        /// the element to show.</summary>
         private static Element Find(string text, Func<Element, bool> fits)
         {
-            return OnScreen().FirstOrDefault(fits) ?? throw new InvalidOperationException("nothing on screen is called " + text);
+            var waited = System.Diagnostics.Stopwatch.StartNew();
+            Element found;
+            while ((found = OnScreen().FirstOrDefault(fits)) == null && waited.Elapsed < TimeSpan.FromSeconds(5))
+            {
+                MainLoop.Run(TimeSpan.FromMilliseconds(100));
+            }
+            return found ?? throw new InvalidOperationException("nothing on screen is called " + text);
         }
 
         private static IEnumerable<Element> Ancestors(Element element)

@@ -21,6 +21,8 @@ namespace Backend
     public partial class State
     {
         public readonly List<Slot> Slots = new();
+        /// <summary>The reason the resident gave for a cancelled booking, by its issue item ID.</summary>
+        public readonly Dictionary<string, string> CancelReasons = new();
         readonly Dictionary<string, int> fees = new();
 
         void SeedSlots()
@@ -48,9 +50,10 @@ namespace Backend
             return slot;
         }
 
+        /// <summary>A booking the data file gives; its Name, when given, is the resource's.</summary>
         string SeedBooking(Issue issue, SeedItem item)
         {
-            var schedule = Data.Schedules.First(m => m.UnitID == item.UnitID && m.ProductID == item.ProductID);
+            var schedule = Data.Schedules.First(m => m.UnitID == item.UnitID && m.ProductID == item.ProductID && (item.Name == null || m.ResourceName == item.Name));
             var start = item.Time != null ? DateTime.Today.AddDays(item.InDays) + TimeSpan.Parse(item.Time) : DateTime.Today.AddMinutes((int)(DateTime.Now - DateTime.Today).TotalMinutes + item.InMinutes);
             return Book(issue, SlotAt(schedule, start), item.Unread, null).IssueItemID;
         }
@@ -175,6 +178,7 @@ namespace Backend
             item.IsCancelled = true;
             item.IsActiveBooking = false;
             item.BookingStatus = 1;
+            CancelReasons[item.IssueItemID] = r.CancelReason;
             Detach(issue, item.IssueItemID);
             return new CancelBookingResponse();
         }

@@ -16,7 +16,7 @@ namespace Backend
         const int Me = 1, Staff = 3;
         readonly Dictionary<string, ChatLog> chats = new();
 
-        ChatLog ChatLogOf(string issueItemID) => chats.TryGetValue(issueItemID, out var log) ? log : chats[issueItemID] = new ChatLog();
+        public ChatLog ChatLogOf(string issueItemID) => chats.TryGetValue(issueItemID, out var log) ? log : chats[issueItemID] = new ChatLog();
 
         Chat ChatOf(Issue issue, string issueItemID, int afterMessageID)
         {
@@ -41,15 +41,17 @@ namespace Backend
             return message.ChatMessageID;
         }
 
-        /// <summary>For tests and the seed: the unit writes in an item's chat, optionally with a PDF titled attachmentName.</summary>
-        public int AddStaffChatMessage(int issueItemID, string text, string attachmentName = null)
+        /// <summary>For tests and the seed: the unit writes in an item's chat, optionally with a PDF titled
+        /// attachmentName, or with an invitation to the issue's video meeting.</summary>
+        public int AddStaffChatMessage(int issueItemID, string text, string attachmentName = null, bool videoInvitation = false)
         {
             lock (this)
             {
                 var item = Item<object>(null, issueItemID).Item;
                 var unitID = (int?)item.GetType().GetProperty("UnitID")?.GetValue(item) ?? (item as IssueItemBooking)?.Booking.UnitID;
                 var unit = Data.Settings.UnitList.FirstOrDefault(m => m.UnitID == unitID);
-                var attachments = attachmentName == null ? null : new List<ChatMessageAttachment> {
+                var attachments = videoInvitation ? new List<ChatMessageAttachment> { new ChatMessageAttachment { AttachmentType = AttachmentType.VirtualMeetingInvitation } }
+                    : attachmentName == null ? null : new List<ChatMessageAttachment> {
                     new ChatMessageAttachment { FileGUID = Store(Pdf(attachmentName, "", text), "application/pdf", attachmentName + ".pdf"), FileName = attachmentName + ".pdf", AttachmentType = AttachmentType.PdfFile } };
                 return AddChatMessage(issueItemID.ToString(), text, new CreatedByInfo { CreatedByInfoRole = Staff, FirstName = "Vårdpersonal", LastName = unit?.UnitName }, unitID, attachments);
             }

@@ -1,6 +1,7 @@
 // Stand-in for the backend's drop-in video queues: a queue per unit whose head is taken every
 // MinutesPerPerson minutes (or at once by AdvanceDropInQueue); a resident taken from the queue
-// has the meeting started. Statuses: InQueue, MeetingStarted, CancelledByResident.
+// has the meeting started, in the issue's video session. Statuses: InQueue, MeetingStarted,
+// CancelledByResident.
 using _WELVOTRO.MobileCommon;
 
 namespace Backend
@@ -37,13 +38,11 @@ namespace Backend
             q.Queue.RemoveAt(0);
             if (id == null)
                 return;
-            var (issue, item) = Item<IssueItemDropIn>(null, int.Parse(id));
+            var item = Item<IssueItemDropIn>(null, int.Parse(id)).Item;
             item.DropInStatus = "MeetingStarted";
             item.DropInStatusIsMeetingStarted = true;
             item.MeetingStartedDateTime = DateTime.Now;
             item.MeetingResourceName = q.ResourceName;
-            if (issue.OpenTokenSessionID == null)
-                NewVideoSession(issue, q.ResourceName);
         }
 
         /// <summary>For tests: the first in the unit's queue is taken now.</summary>
@@ -93,6 +92,9 @@ namespace Backend
             Move(q);
             q.Queue.Add(item.IssueItemID);
             issue.IssueItemDropInList.Add(item);
+            // The meeting's session is the issue's from the start; the app takes it from the issue it reloads.
+            if (issue.OpenTokenSessionID == null)
+                NewVideoSession(issue, q.ResourceName);
             Attach(issue, r.BehaviourNodeID, m => m.PathwayProductList.Any(p => p.ProductID == r.ProductID), item.IssueItemID, 2, "Drop-in");
             UpdateDropIn(item);
             return new IssueItemDropInResponse { IssueID = issue.IssueID, IssueItemID = int.Parse(item.IssueItemID), PositionInQueue = item.PositionInQueue, TimeLeftInQueueMinutes = item.TimeLeftInQueueMinutes };

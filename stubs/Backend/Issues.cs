@@ -12,11 +12,21 @@ namespace Backend
         {
             if (!string.IsNullOrEmpty(personalNumber) && personalNumber != c.Subject)
                 throw Error("Personnumret stämmer inte med inloggningen.");
-            return new GetIssueListResponse { IssueList = IssuesOf(c.Subject).Select(m => View(c, m)).ToList() };
+            return new GetIssueListResponse { IssueList = IssuesOf(c.Subject).Select(m => Shown(c, m)).ToList() };
         }
 
         [Api]
-        public GetIssueResponse GetIssue3(Call c, GetIssueRequest r) => new GetIssueResponse { Issue = View(c, IssueOf(c, r.IssueID)) };
+        public GetIssueResponse GetIssue3(Call c, GetIssueRequest r) => new GetIssueResponse { Issue = Shown(c, IssueOf(c, r.IssueID)) };
+
+        /// <summary>The issue as View gives it; one with a booking still to come can't be stopped until that is cancelled.</summary>
+        Issue Shown(Call c, Issue issue)
+        {
+            View(c, issue);
+            issue.CanBeStopped = issue.IsActive && !HasComingBooking(issue);
+            return issue;
+        }
+
+        static bool HasComingBooking(Issue issue) => issue.IssueItemBookingList.Any(m => !m.IsCancelled && m.Booking.StartTime > DateTime.Now);
 
         [Api]
         public StopBehaviourTreeResponse StopBehaviourTree(Call c, StopBehaviourTreeRequest r)
@@ -24,6 +34,8 @@ namespace Backend
             var issue = IssueOf(c, r.IssueID);
             if (!issue.IsActive)
                 throw Error("Ärendet är redan avslutat.");
+            if (HasComingBooking(issue))
+                throw Error("Ärendet har en kommande bokning. Avboka den först.");
             issue.IsActive = false;
             issue.StoppedByResidentDateTime = DateTime.Now;
             return new StopBehaviourTreeResponse();

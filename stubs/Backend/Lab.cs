@@ -20,6 +20,9 @@ namespace Backend
     {
         readonly Dictionary<int, (Report Report, int? InsightResultTypeID)> labResults = new();
 
+        /// <summary>The orders as they were posted (delivery address, order key...), by issue item ID.</summary>
+        public readonly Dictionary<int, SaveLabOrderRequest> LabOrderRequests = new();
+
         IEnumerable<IssueItemEP> LabOrdersOf(string pnr, int unitOfferID) => IssuesOf(pnr).SelectMany(m => m.IssueItemEPList).Where(m => m.EPUnitOfferID == unitOfferID && !m.IsUndone);
 
         static string CheckTestkit(IEnumerable<Issue> issues, string testkitNumber)
@@ -81,7 +84,7 @@ namespace Backend
             if (unitOffer.OfferRepeatableAfterNumberOfDays > 0 && used.Any(m => m.SavedTimestamp.Date.AddDays(unitOffer.OfferRepeatableAfterNumberOfDays) > DateTime.Today))
                 throw Error($"Provtagningen kan beställas igen {used.Max(m => m.SavedTimestamp).Date.AddDays(unitOffer.OfferRepeatableAfterNumberOfDays):yyyy-MM-dd}.");
             if (unitOffer.OrderKeyRequired && string.IsNullOrWhiteSpace(r.OrderKey))
-                throw Error("Beställningskod saknas.");
+                throw Error("Beställningsnyckel saknas.");
             if (!string.IsNullOrEmpty(order.TestkitNumber) && Issues.SelectMany(m => m.IssueItemEPList).Any(m => m.TestkitNumber == order.TestkitNumber))
                 throw Error("Provtagningskitet är redan beställt.", "ResultCodeEPOrderAlreadySaved");
             if (order.TestkitNumber != null)
@@ -89,6 +92,9 @@ namespace Backend
             var issue = IssueFor(c, order.IssueID, r.OfferID, r.GivenOfferID, r.IssueHeader ?? order.Header);
             var item = Order(issue, unitOffer, order.UnitID, order.Header, r.BehaviourNodeID, r.ProductID);
             item.TestkitNumber = order.TestkitNumber;
+            if (order.TestkitNumber != null)
+                item.OrderStatus = $"Prov taget {r.TestkitSampleDrawDateTime:yyyy-MM-dd HH:mm}";
+            LabOrderRequests[item.IssueItemID] = r;
             return new SaveLabOrderResponse { IssueID = issue.IssueID, IssueItemID = item.IssueItemID };
         }
 

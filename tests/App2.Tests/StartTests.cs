@@ -19,6 +19,7 @@ namespace App2.Tests
         {
             Phone.Tap("boxViewWithLongPressGesture");
             Assert.Contains("BankID kommer att startas automatiskt", Phone.Screen());
+            Phone.Wait(3);  // the login ends here, not in the next test's app
         }
 
         [Fact]

@@ -56,8 +56,10 @@ namespace App2.ViewModels
             {
                 if (IssueItemBooking.BookingStatus == (int)eIssueBookingStatus.CancelledByResident)
                     return "Avbokad av dig";
-                if (IssueItemBooking.BookingStatus == (int)eIssueBookingStatus.CancelledByHealthCare || IssueItemBooking.IsCancelled)
+                if (IssueItemBooking.BookingStatus == (int)eIssueBookingStatus.CancelledByHealthCare)
                     return "Avbokad av vårdgivaren";
+                if (IssueItemBooking.IsCancelled)
+                    return "Avbokad";
                 if (IsPassed)
                     return "Tiden har passerat";
                 if (IssueItemBooking.Booking.IsCheckedIntoSourceSystem)

@@ -17,6 +17,7 @@ namespace App2.ViewModels
         public ChatMessageViewModel(ChatMessage chatMessage)
         {
             _chatMessage = chatMessage;
+            ChatMessageAttachmentList = chatMessage.ChatMessageAttachmentList?.OrderBy(m => m.SortOrder).ToList();
         }
 
         public int ChatMessageID => _chatMessage.ChatMessageID;
@@ -26,9 +27,9 @@ namespace App2.ViewModels
         public int? UnitID => _chatMessage.UnitID;
 
         /// <summary>
-        /// The attachments in their SortOrder.
+        /// The attachments in their SortOrder; one list, so a view bound to it is not rebuilt on every refresh.
         /// </summary>
-        public List<ChatMessageAttachment> ChatMessageAttachmentList => _chatMessage.ChatMessageAttachmentList?.OrderBy(m => m.SortOrder).ToList();
+        public List<ChatMessageAttachment> ChatMessageAttachmentList { get; }
 
         public bool IsFirstMessage { get; set; }
 

@@ -1,5 +1,6 @@
-// Stand-in for Rg.Plugins.Popup's PopupNavigation: pushes a popup page onto the app's modal stack and
-// pops the top one, raising the page's Appearing and Disappearing as the phone shows and hides it.
+// Stand-in for Rg.Plugins.Popup's PopupNavigation: shows a popup page over the app's pages (the screen's
+// popups; the page under it stays shown) and hides the top one, raising the popup's Appearing and
+// Disappearing as the phone shows and hides it.
 using System.Linq;
 using System.Threading.Tasks;
 using Rg.Plugins.Popup.Contracts;
@@ -20,23 +21,28 @@ namespace Rg.Plugins.Popup.Services
 {
     public static class PopupNavigation
     {
-        public static IPopupNavigation Instance { get; } = new ModalPopupNavigation();
+        public static IPopupNavigation Instance { get; } = new ScreenPopupNavigation();
 
-        private sealed class ModalPopupNavigation : IPopupNavigation
+        private sealed class ScreenPopupNavigation : IPopupNavigation
         {
-            public async Task PushAsync(PopupPage page, bool animate = true)
+            public Task PushAsync(PopupPage page, bool animate = true)
             {
-                await Application.Current.MainPage.Navigation.PushModalAsync(page, animate);
+                page.Parent = Application.Current;
+                StandIn.Screen.Popups.Add(page);
+                StandIn.MainLoop.Post(StandIn.Screen.Sync);
                 page.SendAppearing();
+                return Task.CompletedTask;
             }
 
-            public async Task PopAsync(bool animate = true)
+            public Task PopAsync(bool animate = true)
             {
                 if (Popup.TopPopup() is PopupPage page)
                 {
-                    await Application.Current.MainPage.Navigation.PopModalAsync(animate);
+                    StandIn.Screen.Popups.Remove(page);
+                    StandIn.MainLoop.Post(StandIn.Screen.Sync);
                     page.SendDisappearing();
                 }
+                return Task.CompletedTask;
             }
         }
     }
@@ -46,7 +52,7 @@ namespace Rg.Plugins.Popup
 {
     public static class Popup
     {
-        /// <summary>Android start call; the popups live on Forms' own modal stack, so nothing is attached.</summary>
+        /// <summary>Android start call; the popups are shown by the stand-in screen, so nothing is attached.</summary>
         public static void Init(Android.Content.Context context, Android.OS.Bundle bundle)
         {
         }
@@ -65,7 +71,7 @@ namespace Rg.Plugins.Popup
 
         internal static PopupPage TopPopup()
         {
-            return Application.Current?.MainPage?.Navigation.ModalStack.LastOrDefault() as PopupPage;
+            return StandIn.Screen.Popups.LastOrDefault() as PopupPage;
         }
     }
 }

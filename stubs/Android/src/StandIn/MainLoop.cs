@@ -30,6 +30,9 @@ namespace StandIn
         /// <summary>True while an animation ticker runs; the loop is not idle then.</summary>
         public static bool Animating { get; set; }
 
+        /// <summary>Tells whether the app waits on the network (a request in flight); the loop is not idle then.</summary>
+        public static Func<bool> Waiting { get; set; } = () => false;
+
         /// <summary>Runs each time the queue has emptied after work (Android's idle handlers): the screen syncs here.</summary>
         public static event Action Idle;
 
@@ -78,14 +81,22 @@ namespace StandIn
             }
         }
 
-        /// <summary>Pumps until the app is idle: nothing queued, no animation, and no new work for `quiet`
-        /// (default 250 ms, the time a reply from the local backend may take); at most `max` (default 30 s).</summary>
+        /// <summary>Pumps until the app is idle: nothing queued, no animation, no request in flight, and no new
+        /// work for `quiet` (default 100 ms); at most `max` (default 30 s).</summary>
         public static void RunUntilIdle(TimeSpan? quiet = null, TimeSpan? max = null)
         {
-            long quietMs = (long)(quiet ?? TimeSpan.FromMilliseconds(250)).TotalMilliseconds;
+            long quietMs = (long)(quiet ?? TimeSpan.FromMilliseconds(100)).TotalMilliseconds;
             long end = clock.ElapsedMilliseconds + (long)(max ?? TimeSpan.FromSeconds(30)).TotalMilliseconds;
             lastWork = clock.ElapsedMilliseconds;
-            Pump(() => clock.ElapsedMilliseconds >= end || (!Animating && clock.ElapsedMilliseconds - lastWork >= quietMs));
+            Pump(() =>
+            {
+                if (Animating || Waiting())
+                {
+                    // The quiet time counts from when the animation or the request ends.
+                    lastWork = clock.ElapsedMilliseconds;
+                }
+                return clock.ElapsedMilliseconds >= end || clock.ElapsedMilliseconds - lastWork >= quietMs;
+            });
         }
 
         /// <summary>Pumps for the given time (the touchscreen's `wait`), running work and timers as they fall due.</summary>

@@ -45,8 +45,10 @@ namespace StandIn
             Activity = activity;
             Application = application;
             modals.Clear();
+            Popups.Clear();
             Alerts.Clear();
             application.NavigationProxy.Inner = new ModalNavigation();
+            application.PropertyChanged += MainPageChanged;
             Content = new FrameLayout(activity);
             activity.Window.DecorView.AddView(Content);
             MessagingCenter.Subscribe<Page, AlertArguments>(activity, Page.AlertSignalName, (page, args) => Alerts.Add(new Alert(args)));
@@ -60,14 +62,34 @@ namespace StandIn
             Sync();
         }
 
-        /// <summary>The pages on screen: the main page, or the top modal page (a popup too) over it.</summary>
-        public static IEnumerable<Page> Pages
+        /// <summary>Android's platform drops the modal pages when the application's main page is replaced.</summary>
+        private static void MainPageChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (sender == Application && e.PropertyName == nameof(Xamarin.Forms.Application.MainPage))
+            {
+                modals.Clear();
+                MainLoop.Post(Sync);
+            }
+        }
+
+        /// <summary>The page the user sees and touches: the main page, or the top modal page over it, or the top popup.</summary>
+        public static IEnumerable<Page> Pages => Layers.Reverse().Take(1);
+
+        /// <summary>The popups shown (Rg.Plugins.Popup), bottom first. They lie over the page, which stays shown under them.</summary>
+        public static List<Page> Popups { get; } = new List<Page>();
+
+        /// <summary>The pages shown: the main page or the top modal page, and the popups over it.</summary>
+        private static IEnumerable<Page> Layers
         {
             get
             {
                 if (Application?.MainPage != null)
                 {
                     yield return modals.Count > 0 ? modals[modals.Count - 1] : Application.MainPage;
+                    foreach (var popup in Popups)
+                    {
+                        yield return popup;
+                    }
                 }
             }
         }
@@ -172,6 +194,11 @@ namespace StandIn
                     break;
                 default:
                     children = ((IElementController)root).LogicalChildren;
+                    // A page's title view is on screen too, in the navigation bar above the page.
+                    if (root is Page page && NavigationPage.GetTitleView(page) is Xamarin.Forms.View titleView)
+                    {
+                        children = new Element[] { titleView }.Concat(children);
+                    }
                     break;
             }
             foreach (var child in children.Where(c => c != null).ToList())
@@ -186,6 +213,8 @@ namespace StandIn
                 }
             }
         }
+
+        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<ListView, List<Cell>> recycledCells = new System.Runtime.CompilerServices.ConditionalWeakTable<ListView, List<Cell>>();
 
         private static IEnumerable<Element> Rows(ListView list)
         {
@@ -206,6 +235,21 @@ namespace StandIn
                         rows.Add(group[i]);
                     }
                 }
+            }
+            else if (list.CachingStrategy == ListViewCachingStrategy.RecycleElement)
+            {
+                // Forms keeps no cell here: the platform makes one per row once and binds it to the row's item.
+                var cells = recycledCells.GetOrCreateValue(list);
+                for (int i = 0; i < items.Count; i++)
+                {
+                    if (i == cells.Count)
+                    {
+                        cells.Add(items[i]);
+                    }
+                    cells[i].BindingContext = items.ListProxy[i];
+                    rows.Add(cells[i]);
+                }
+                cells.RemoveRange(items.Count, cells.Count - items.Count);
             }
             else
             {
@@ -234,7 +278,7 @@ namespace StandIn
             double width = Phone.WidthPixels / Phone.Density;
             double height = (Phone.HeightPixels - Phone.StatusBarHeightPixels) / Phone.Density;
             var shown = new HashSet<VisualElement>();
-            foreach (var page in Pages.ToList())
+            foreach (var page in Layers.ToList())
             {
                 page.IsPlatformEnabled = true;
                 if (page.Bounds.Width != width || page.Bounds.Height != height)
@@ -276,7 +320,7 @@ namespace StandIn
                 }
             }
             Activity.Window.DecorView.ViewTreeObserver.DispatchOnGlobalLayout();
-            var pages = Pages.SelectMany(Shown).ToList();
+            var pages = Layers.SelectMany(Shown).ToList();
             foreach (var page in appeared.Except(pages).ToList())
             {
                 appeared.Remove(page);

@@ -1,7 +1,8 @@
 // Stand-in for Android.Webkit: a web view that keeps what the app loads into it (URL, POST body, HTML),
 // its settings, clients and script bridges. There is no browser engine: a load runs the client's
 // page-started/finished callbacks on the main loop; the touchscreen follows links (Navigate) and plays
-// the page's script calls into a bridge (CallJavascriptInterface).
+// the page's script calls into a bridge (CallJavascriptInterface); the scripts the app runs in the page
+// are kept (Scripts).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -154,6 +155,9 @@ namespace Android.Webkit
 
         public Dictionary<string, Java.Lang.Object> JavascriptInterfaces { get; } = new Dictionary<string, Java.Lang.Object>();
 
+        /// <summary>The scripts the app ran in the page since it loaded, in order.</summary>
+        public List<string> Scripts { get; } = new List<string>();
+
         public void SetWebViewClient(WebViewClient client)
         {
             WebViewClient = client;
@@ -194,6 +198,7 @@ namespace Android.Webkit
             Url = url;
             PostData = postData;
             Html = html;
+            Scripts.Clear();
             StandIn.MainLoop.Post(() =>
             {
                 if (Url == url)
@@ -202,6 +207,19 @@ namespace Android.Webkit
                     WebViewClient.OnPageFinished(this, url);
                 }
             });
+        }
+
+        /// <summary>The app runs a script in the page. No engine runs it: it is kept, and its value is JSON null,
+        /// but for the height of a page loaded as HTML (document.body.scrollHeight): 20 for each 40 characters of its text.</summary>
+        public string EvaluateJavascript(string script)
+        {
+            Scripts.Add(script);
+            if (Html != null && script.Contains("document.body.scrollHeight"))
+            {
+                string text = System.Text.RegularExpressions.Regex.Replace(System.Text.RegularExpressions.Regex.Replace(Html, "<head>.*?</head>", "", System.Text.RegularExpressions.RegexOptions.Singleline), "<[^>]+>", "").Trim();
+                return (20 * Math.Max(1, (text.Length + 39) / 40)).ToString();
+            }
+            return "null";
         }
 
         /// <summary>The page follows a link (a tap in it, or a redirect): the client may take it over, else it loads.</summary>

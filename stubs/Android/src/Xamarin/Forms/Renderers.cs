@@ -257,7 +257,7 @@ namespace Xamarin.Forms.Platform.Android
         }
     }
 
-    /// <summary>A button: its control's click is the Forms button's click.</summary>
+    /// <summary>A button: its control's click is the Forms button's press, release and click.</summary>
     public class ButtonRenderer : ViewRenderer<Button, global::Android.Widget.Button>
     {
         public ButtonRenderer(Context context) : base(context)
@@ -272,7 +272,13 @@ namespace Xamarin.Forms.Platform.Android
                 if (Control == null)
                 {
                     SetNativeControl(new global::Android.Widget.Button(Context));
-                    Control.Click += (s, a) => ((IButtonController)Element)?.SendClicked();
+                    // A finger's tap presses and releases the button before the click.
+                    Control.Click += (s, a) =>
+                    {
+                        ((IButtonController)Element)?.SendPressed();
+                        ((IButtonController)Element)?.SendReleased();
+                        ((IButtonController)Element)?.SendClicked();
+                    };
                 }
                 Control.Text = e.NewElement.Text;
             }

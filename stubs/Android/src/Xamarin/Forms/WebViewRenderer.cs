@@ -1,6 +1,8 @@
 // Stand-in for Xamarin.Forms.Platform.Android's WebViewRenderer and FormsWebViewClient: the Forms web view
-// shown in a stand-in Android web view; page loads become the element's Navigating/Navigated events.
+// shown in a stand-in Android web view; page loads become the element's Navigating/Navigated events, and
+// the element's scripts run in the Android web view.
 using System.ComponentModel;
+using System.Threading.Tasks;
 using Android.Content;
 using AWebView = Android.Webkit.WebView;
 
@@ -15,8 +17,13 @@ namespace Xamarin.Forms.Platform.Android
         protected override void OnElementChanged(ElementChangedEventArgs<WebView> e)
         {
             base.OnElementChanged(e);
+            if (e.OldElement != null)
+            {
+                ((IWebViewController)e.OldElement).EvaluateJavaScriptRequested -= EvaluateJavaScript;
+            }
             if (e.NewElement != null)
             {
+                ((IWebViewController)e.NewElement).EvaluateJavaScriptRequested += EvaluateJavaScript;
                 if (Control == null)
                 {
                     SetNativeControl(new AWebView(Context));
@@ -33,6 +40,11 @@ namespace Xamarin.Forms.Platform.Android
             {
                 Element.Source?.Load(this);
             }
+        }
+
+        private Task<string> EvaluateJavaScript(string script)
+        {
+            return Task.FromResult(Control.EvaluateJavascript(script));
         }
 
         public void LoadHtml(string html, string baseUrl)
