@@ -27,7 +27,6 @@ namespace App2
         public double ScreenWidth { get; }
         public double ScreenHeight { get; }
         public double ScreenDensity { get; }
-        public string AppHashKey { get; }
         public double ButtonWidth { get; }
         public double RightArrowSize { get; set; } = 20;
         public double SafeTopPaddingReal { get; set; }
@@ -79,7 +78,6 @@ namespace App2
             ScreenWidth = width;
             ScreenHeight = height;
             ScreenDensity = density;
-            AppHashKey = appHashKey;
             ButtonWidth = width - 80;
 
             DeviceIdentifier = Preferences.Get(nameof(DeviceIdentifier), null);

@@ -2,6 +2,5 @@ namespace App2
 {
     public interface ICloseApplication
     {
-        void closeApplication();
     }
 }

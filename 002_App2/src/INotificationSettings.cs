@@ -4,6 +4,5 @@ namespace App2
     {
         bool GetApplicationNotificationsAreOn();
         void OpenAppNotificationSettings();
-        void SetBadgeNumber(int badgeNumber);
     }
 }

@@ -7,6 +7,6 @@ namespace App2
     /// </summary>
     public interface IResidentDependent
     {
-        Task ReloadResident(int fromInternalTabId);
+        Task ReloadResident(int? fromInternalTabId);
     }
 }

@@ -1,6 +1,5 @@
 using Android.OS;
 
-[assembly: Xamarin.Forms.Dependency(typeof(App2.Droid.CloseApplication))]
 namespace App2.Droid
 {
     public class CloseApplication : ICloseApplication

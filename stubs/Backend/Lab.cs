@@ -1,6 +1,6 @@
 // Stand-in for the backend's lab orders (sampling and test kits): the data file's lab products
 // and unit offers, orders saved as lab items of the issue, test kits, undo, and results (given
-// by the data file or a test through SetLabResult).
+// by the data file through SetLabResult).
 using _WELVOTRO.MobileCommon;
 using _WELVOTRO.MobileCommon.EP;
 
@@ -42,7 +42,7 @@ namespace Backend
             return item;
         }
 
-        /// <summary>For tests and the seed: the lab's result of an order arrives.</summary>
+        /// <summary>For the seed: the lab's result of an order arrives.</summary>
         public void SetLabResult(int issueItemID, Report report, int? insightResultTypeID)
         {
             lock (this)

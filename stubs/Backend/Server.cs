@@ -41,11 +41,11 @@ namespace Backend
     public static class Server
     {
         /// <summary>Builds the server with its state seeded from the data file; the caller runs it.</summary>
-        public static WebApplication Create(string[] args, string dataFile = null)
+        public static WebApplication Create(string[] args)
         {
             var builder = WebApplication.CreateBuilder(args);
             builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
-            var state = State.Load(dataFile ?? Path.Combine(AppContext.BaseDirectory, "data.json"));
+            var state = State.Load(Path.Combine(AppContext.BaseDirectory, "data.json"));
             builder.Services.AddSingleton(state);
             var app = builder.Build();
             foreach (var method in typeof(State).GetMethods())

@@ -123,7 +123,8 @@ namespace Backend
             return resident;
         }
 
-        /// <summary>The caller of a request, from its session headers.</summary>
+        /// <summary>The caller of a request, from its session headers; a ward is acted for as the relation
+        /// gives, and an AgentType header, where sent, must match it.</summary>
         public Call Identify(HttpContext ctx, bool needsLogin)
         {
             string header(string name) => ctx.Request.Headers[name].ToString();
@@ -134,7 +135,7 @@ namespace Backend
                 return call;
             if (call.Login == null)
                 throw Error("Du är inte inloggad.", "NotLoggedIn");
-            if (call.Subject != call.Login && !Resident(call.Login).Profile.ResidentProfileRelationList.Any(m => m.PersonalNumber == call.Subject && m.AgentType.ToString() == header("AgentType")))
+            if (call.Subject != call.Login && !Resident(call.Login).Profile.ResidentProfileRelationList.Any(m => m.PersonalNumber == call.Subject && (header("AgentType") == "" || m.AgentType.ToString() == header("AgentType"))))
                 throw Error("Du kan inte agera för den personen.");
             return call;
         }

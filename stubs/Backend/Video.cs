@@ -64,16 +64,6 @@ namespace Backend
             }
         }
 
-        /// <summary>For tests: a participant sends a signal to the meeting (raisedHand, forceMute).</summary>
-        public void SendVideoSignal(VideoSession session, Participant from, string type, string data)
-        {
-            lock (this)
-                Signal(session, from, type, data);
-        }
-
-        static void Signal(VideoSession session, Participant from, string type, string data) =>
-            session.Signals.Add(new VideoSignal { Seq = session.Signals.Count + 1, From = from.ConnectionID, Type = type, Data = data });
-
         [Api]
         public GetOpenTokenSessionIDResponse GetOpenTokenSessionID(Call c, GetOpenTokenSessionIDRequest r)
         {
@@ -140,7 +130,7 @@ namespace Backend
                 var signal = JsonConvert.DeserializeObject<VideoSignal>(await new StreamReader(request.Body).ReadToEndAsync());
                 return Connection(sessionID, connectionID, (s, p) =>
                 {
-                    Signal(s, p, signal.Type, signal.Data);
+                    s.Signals.Add(new VideoSignal { Seq = s.Signals.Count + 1, From = p.ConnectionID, Type = signal.Type, Data = signal.Data });
                     return Results.Ok();
                 });
             });

@@ -1,10 +1,9 @@
 namespace App2.Dependensies
 {
     /// <summary>
-    /// Starts listening for the one-time-code SMS addressed to this app.
+    /// The platform's listener for the one-time-code SMS addressed to this app.
     /// </summary>
     public interface IListenToSmsRetriever
     {
-        void ListenToSmsRetriever();
     }
 }

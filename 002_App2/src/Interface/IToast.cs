@@ -5,7 +5,5 @@ namespace App2.Interface
     public interface IToast
     {
         void LongAlertFromPushData(IDictionary<string, object> data);
-        void LongAlert(string message);
-        void ShortAlert(string message);
     }
 }

@@ -141,7 +141,6 @@ namespace App2.ViewModels
 
         public void BroadcastTimedependantChanges()
         {
-            OnPropertyChanged(nameof(IsPassed));
             OnPropertyChanged(nameof(TimeToText));
             OnPropertyChanged(nameof(StatusText));
             OnPropertyChanged(nameof(CanMeetingBeCancelled));

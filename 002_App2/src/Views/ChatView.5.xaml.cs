@@ -4,13 +4,23 @@ using FFImageLoading.Transformations;
 using FFImageLoading.Forms;
 using MvvmHelpers;
 using System.Net.Http;
+using App2.Services;
 using App2.ViewModels;
+using App2.Effects;
+using App2.Base.DataServices;
+using App2.Base.Infrastructure;
+using App2.Base.Dto;
+using App2.Config;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
+using App2.Views.Common;
+using App2.Interfaces;
 using System.Web;
+using Rg.Plugins.Popup.Extensions;
 using Xamarin.Essentials;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
+using App2.Views.Controls;
 
 namespace App2.Views
 {

@@ -26,7 +26,7 @@ namespace App2.Views
             await Update();
         }
 
-        public async Task ReloadResident(int fromInternalTabId)
+        public async Task ReloadResident(int? fromInternalTabId)
         {
             _shownResponse = null;
             dropper.Children.Clear();

@@ -28,13 +28,13 @@ namespace App2.Views
 			BindingContext = _pm;
 		}
 
-		public async Task ReloadResident(int fromInternalTabId)
+		public async Task ReloadResident(int? fromInternalTabId)
 		{
 			// Clearing the flag makes the next Update reload even when the version is unchanged.
 			_pm.IsInitiated = false;
 			dropper.Children.Clear();
 
-			if (fromInternalTabId == (int)MainPageEnum.PalletTab)
+			if (fromInternalTabId != null && fromInternalTabId == 4)
 			{
 				await Update();
 			}

@@ -21,11 +21,6 @@ namespace App2.Views
         bool _resultLoaded = false;
         bool _isLoading = false;
 
-        public LabOrderPage()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// closesFlow: the page was not opened over an IssuePage at the bottom of the stack, so it
         /// ends a modal flow and gets a close button instead of a back button.

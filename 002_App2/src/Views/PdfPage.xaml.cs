@@ -28,7 +28,6 @@ namespace App2.Views
             Title = fileName;
             titleLabel.Text = fileName;
             pdfWebView.Uri = fileUrl;
-            pdfWebView.Source = fileUrl;
         }
 
         protected override void OnAppearing()

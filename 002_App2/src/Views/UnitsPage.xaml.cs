@@ -22,7 +22,7 @@ namespace App2.Views
             list.ItemSelected += OnSelection;
         }
 
-        public async Task ReloadResident(int fromInternalTabId)
+        public async Task ReloadResident(int? fromInternalTabId)
         {
             // Clears the open guard so a tap left pending by the previous resident cannot block
             // selection for the new one.

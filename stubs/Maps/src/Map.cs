@@ -1,5 +1,5 @@
-// Stand-in for Xamarin.Forms.Maps' Map and Pin: a Forms view holding its pins and the region it shows.
-// Map tiles are not drawn here; the region moved to and the pins are kept as values.
+// Stand-in for Xamarin.Forms.Maps' Map and Pin: a Forms view holding its pins. Map tiles are not drawn
+// here, so a region moved to is shown nowhere.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -19,13 +19,8 @@ namespace Xamarin.Forms.Maps
 
         public IList<Pin> Pins { get; } = new ObservableCollection<Pin>();
 
-        /// <summary>The region the map shows, as last moved to.</summary>
-        public MapSpan VisibleRegion { get; private set; }
-
         public void MoveToRegion(MapSpan mapSpan)
         {
-            VisibleRegion = mapSpan;
-            OnPropertyChanged(nameof(VisibleRegion));
         }
     }
 

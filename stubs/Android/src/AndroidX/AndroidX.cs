@@ -1,6 +1,5 @@
 // Stand-in for the AndroidX and Material bindings 003 uses: AppCompatActivity, NotificationManagerCompat,
 // ViewCompat, ViewPager, TabLayout, BottomNavigationView.
-using System.Collections.Generic;
 using Android.Content;
 using Android.Graphics.Drawables;
 using Android.Views;
@@ -49,21 +48,18 @@ namespace AndroidX.ViewPager.Widget
         {
         }
 
-        public IPageTransformer PageTransformer { get; private set; }
-
-        public int CurrentItem { get; private set; }
+        private IPageTransformer pageTransformer;
 
         public void SetPageTransformer(bool reverseDrawingOrder, IPageTransformer transformer)
         {
-            PageTransformer = transformer;
+            pageTransformer = transformer;
         }
 
         public void SetCurrentItem(int item, bool smoothScroll)
         {
-            CurrentItem = item;
             for (int i = 0; i < ChildCount; i++)
             {
-                PageTransformer?.TransformPage(GetChildAt(i), i - item);
+                pageTransformer?.TransformPage(GetChildAt(i), i - item);
             }
         }
 
@@ -81,9 +77,6 @@ namespace Google.Android.Material.Tabs
         public TabLayout(Context context) : base(context)
         {
         }
-
-        /// <summary>The tab titles, in order.</summary>
-        public List<string> Tabs { get; } = new List<string>();
     }
 }
 
@@ -97,7 +90,5 @@ namespace Google.Android.Material.BottomNavigation
 
         /// <summary>0 auto, 1 selected only, 2 labeled, -1 unlabeled.</summary>
         public int LabelVisibilityMode { get; set; } = -1;
-
-        public List<string> Tabs { get; } = new List<string>();
     }
 }

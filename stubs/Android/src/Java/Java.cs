@@ -7,13 +7,13 @@ namespace Java.Lang
     /// <summary>Base of every bound Android object.</summary>
     public class Object : IDisposable
     {
-        public bool IsDisposed { get; private set; }
+        private bool disposed;
 
         public void Dispose()
         {
-            if (!IsDisposed)
+            if (!disposed)
             {
-                IsDisposed = true;
+                disposed = true;
                 Dispose(true);
             }
         }

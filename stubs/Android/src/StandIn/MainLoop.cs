@@ -36,9 +36,6 @@ namespace StandIn
         /// <summary>Runs each time the queue has emptied after work (Android's idle handlers): the screen syncs here.</summary>
         public static event Action Idle;
 
-        /// <summary>Exceptions thrown by work on the loop (an app crash on a phone), in order; each is also printed.</summary>
-        public static List<Exception> Errors { get; } = new List<Exception>();
-
         /// <summary>Makes the calling thread the main thread and installs the loop's SynchronizationContext on it.
         /// The lifecycle calls, Forms.Init and the pumps call it; run them all on one thread.</summary>
         public static void Attach()
@@ -82,11 +79,11 @@ namespace StandIn
         }
 
         /// <summary>Pumps until the app is idle: nothing queued, no animation, no request in flight, and no new
-        /// work for `quiet` (default 100 ms); at most `max` (default 30 s).</summary>
-        public static void RunUntilIdle(TimeSpan? quiet = null, TimeSpan? max = null)
+        /// work for 100 ms; at most 30 s.</summary>
+        public static void RunUntilIdle()
         {
-            long quietMs = (long)(quiet ?? TimeSpan.FromMilliseconds(100)).TotalMilliseconds;
-            long end = clock.ElapsedMilliseconds + (long)(max ?? TimeSpan.FromSeconds(30)).TotalMilliseconds;
+            const long quietMs = 100;
+            long end = clock.ElapsedMilliseconds + 30_000;
             lastWork = clock.ElapsedMilliseconds;
             Pump(() =>
             {
@@ -185,7 +182,7 @@ namespace StandIn
             }
             catch (Exception e)
             {
-                Errors.Add(e);
+                // An app crash on a phone: printed, and the loop goes on.
                 Console.Error.WriteLine("main loop: " + e);
             }
         }

@@ -73,9 +73,6 @@ namespace StandIn
         /// <summary>The height the keyboard takes from the screen, 0 while it is down.</summary>
         public static int KeyboardHeightPixels => KeyboardShown ? KeyboardSizePixels : 0;
 
-        /// <summary>When the app last started the SMS retriever (it listens five minutes for the code SMS), null if never.</summary>
-        public static DateTime? SmsRetrieverStarted { get; set; }
-
         /// <summary>Every intent the app started, in order.</summary>
         public static List<Intent> Intents { get; } = new List<Intent>();
 

@@ -23,10 +23,10 @@ namespace StandIn
         /// <summary>The activity showing the application.</summary>
         public static FormsAppCompatActivity Activity { get; private set; }
 
-        public static Application Application { get; private set; }
+        private static Application Application { get; set; }
 
         /// <summary>The view the pages' renderers sit in (inside the window's decor view).</summary>
-        public static FrameLayout Content { get; private set; }
+        private static FrameLayout Content { get; set; }
 
         /// <summary>The alerts, action sheets and prompts shown, oldest first; the last is on top.</summary>
         public static List<Alert> Alerts { get; } = new List<Alert>();
@@ -411,7 +411,6 @@ namespace StandIn
             Kind = "prompt";
             Title = args.Title;
             Message = args.Message;
-            Placeholder = args.Placeholder;
             Buttons = new[] { args.Cancel, args.Accept }.Where(b => b != null).ToList();
             answer = text => args.SetResult(text == args.Cancel ? null : text);
         }
@@ -422,8 +421,6 @@ namespace StandIn
         public string Title { get; }
 
         public string Message { get; }
-
-        public string Placeholder { get; }
 
         public List<string> Buttons { get; }
 

@@ -22,15 +22,9 @@ namespace Android.App
 
         public ScreenOrientation RequestedOrientation { get; set; } = ScreenOrientation.Unspecified;
 
-        /// <summary>True once the activity has finished (its last back press, or Finish).</summary>
-        public bool IsFinishing { get; private set; }
-
-        /// <summary>The lifecycle state Android last moved the activity to ("created", "resumed", "paused"...).</summary>
-        public string State { get; internal set; }
-
+        /// <summary>The activity closes; its last screen stays on the stand-in screen until the run ends.</summary>
         public virtual void Finish()
         {
-            IsFinishing = true;
         }
 
         /// <summary>Runs the action on the main thread: at once when called there, else queued to the main loop.</summary>
@@ -43,23 +37,11 @@ namespace Android.App
         {
         }
 
-        protected virtual void OnStart()
-        {
-        }
-
         protected virtual void OnResume()
         {
         }
 
-        protected virtual void OnPause()
-        {
-        }
-
         protected virtual void OnStop()
-        {
-        }
-
-        protected virtual void OnDestroy()
         {
         }
 
@@ -86,43 +68,29 @@ namespace Android.App
         internal void PerformCreate(Bundle bundle)
         {
             OnCreate(bundle);
-            State = "created";
             Application.Notify(c => c.OnActivityCreated(this, bundle));
         }
 
         internal void PerformStart()
         {
-            OnStart();
-            State = "started";
             Application.Notify(c => c.OnActivityStarted(this));
         }
 
         internal void PerformResume()
         {
             OnResume();
-            State = "resumed";
             Application.Notify(c => c.OnActivityResumed(this));
         }
 
         internal void PerformPause()
         {
-            OnPause();
-            State = "paused";
             Application.Notify(c => c.OnActivityPaused(this));
         }
 
         internal void PerformStop()
         {
             OnStop();
-            State = "stopped";
             Application.Notify(c => c.OnActivityStopped(this));
-        }
-
-        internal void PerformDestroy()
-        {
-            OnDestroy();
-            State = "destroyed";
-            Application.Notify(c => c.OnActivityDestroyed(this));
         }
 
         internal void PerformNewIntent(Intent intent)
@@ -134,10 +102,6 @@ namespace Android.App
     public class Application : ContextWrapper
     {
         private static readonly List<IActivityLifecycleCallbacks> callbacks = new List<IActivityLifecycleCallbacks>();
-
-        public Application()
-        {
-        }
 
         public Application(IntPtr javaReference, JniHandleOwnership transfer)
         {
@@ -230,8 +194,6 @@ namespace Android.Runtime
     public enum JniHandleOwnership
     {
         DoNotTransfer = 0,
-        TransferLocalRef = 1,
-        TransferGlobalRef = 2,
     }
 
     [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue | AttributeTargets.Property | AttributeTargets.Field)]

@@ -21,10 +21,7 @@ namespace Android.Content.PM
 
     public enum LaunchMode
     {
-        Multiple = 0,
-        SingleTop = 1,
         SingleTask = 2,
-        SingleInstance = 3,
     }
 
     public enum ScreenOrientation
@@ -50,8 +47,6 @@ namespace Android.Content.PM
 
     public class PackageInfo : Java.Lang.Object
     {
-        public string PackageName { get; set; }
-
         public string VersionName { get; set; }
 
         public int VersionCode { get; set; }
@@ -78,7 +73,6 @@ namespace Android.Content.PM
 
     public class ResolveInfo : Java.Lang.Object
     {
-        public string PackageName { get; set; }
     }
 
     public class NameNotFoundException : Exception
@@ -95,11 +89,11 @@ namespace Android.Content.PM
         {
             if (packageName == StandIn.Phone.PackageName)
             {
-                return new PackageInfo { PackageName = packageName, VersionName = StandIn.Phone.VersionName, VersionCode = (int)StandIn.Phone.VersionCode, LongVersionCode = StandIn.Phone.VersionCode, Signatures = new[] { new Signature(StandIn.Phone.SigningCertificate) } };
+                return new PackageInfo { VersionName = StandIn.Phone.VersionName, VersionCode = (int)StandIn.Phone.VersionCode, LongVersionCode = StandIn.Phone.VersionCode, Signatures = new[] { new Signature(StandIn.Phone.SigningCertificate) } };
             }
             if (StandIn.Phone.Packages.Contains(packageName))
             {
-                return new PackageInfo { PackageName = packageName, VersionName = "1.0", VersionCode = 1, LongVersionCode = 1 };
+                return new PackageInfo { VersionName = "1.0", VersionCode = 1, LongVersionCode = 1 };
             }
             throw new NameNotFoundException(packageName);
         }
@@ -107,7 +101,7 @@ namespace Android.Content.PM
         /// <summary>The installed apps that take this intent.</summary>
         public IList<ResolveInfo> QueryIntentActivities(Intent intent, PackageInfoFlags flags)
         {
-            return StandIn.Phone.Resolve(intent).Select(p => new ResolveInfo { PackageName = p }).ToList();
+            return StandIn.Phone.Resolve(intent).Select(p => new ResolveInfo()).ToList();
         }
 
         /// <summary>Services: the phone runs none for the app's intents.</summary>

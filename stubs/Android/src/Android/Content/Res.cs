@@ -33,7 +33,6 @@ namespace Android.Content.Res
             WidthPixels = StandIn.Phone.WidthPixels,
             HeightPixels = StandIn.Phone.HeightPixels,
             Density = StandIn.Phone.Density,
-            ScaledDensity = StandIn.Phone.Density * Configuration.FontScale,
         };
 
         /// <summary>The id of a named resource, 0 when there is none.</summary>
@@ -69,7 +68,5 @@ namespace Android.Util
         public int HeightPixels { get; set; }
 
         public float Density { get; set; }
-
-        public float ScaledDensity { get; set; }
     }
 }

@@ -16,8 +16,6 @@ namespace Android.Graphics
 
         public static Color Transparent => new Color(0);
 
-        public byte A => (byte)(argb >> 24);
-
         public int ToArgb()
         {
             return argb;
@@ -32,11 +30,6 @@ namespace Android.Graphics
                 return new Color(colorString.Length == 7 ? unchecked((int)(0xFF000000 | value)) : unchecked((int)value));
             }
             throw new ArgumentException("Unknown color: " + colorString);
-        }
-
-        public override string ToString()
-        {
-            return "#" + ((uint)argb).ToString("X8");
         }
     }
 
@@ -118,22 +111,14 @@ namespace Android.Graphics.Drawables
 
         public sealed class Orientation : Java.Lang.Object
         {
-            private readonly string name;
-
-            private Orientation(string name)
+            private Orientation()
             {
-                this.name = name;
             }
 
-            public static Orientation LeftRight { get; } = new Orientation("LEFT_RIGHT");
-            public static Orientation TopBottom { get; } = new Orientation("TOP_BOTTOM");
-            public static Orientation BlTr { get; } = new Orientation("BL_TR");
-            public static Orientation TlBr { get; } = new Orientation("TL_BR");
-
-            public override string ToString()
-            {
-                return name;
-            }
+            public static Orientation LeftRight { get; } = new Orientation();
+            public static Orientation TopBottom { get; } = new Orientation();
+            public static Orientation BlTr { get; } = new Orientation();
+            public static Orientation TlBr { get; } = new Orientation();
         }
     }
 }

@@ -53,10 +53,9 @@ namespace Android.Gms.Auth.Api.Phone
 
     public class SmsRetrieverClient : Java.Lang.Object
     {
-        /// <summary>Starts the phone listening for the app's one-time-code SMS (StandIn.Phone.SmsRetrieverStarted).</summary>
+        /// <summary>Starts the phone listening for the app's one-time-code SMS; no SMS comes to this phone.</summary>
         public Android.Gms.Tasks.Task StartSmsRetriever()
         {
-            StandIn.Phone.SmsRetrieverStarted = System.DateTime.Now;
             return new Android.Gms.Tasks.Task();
         }
     }

@@ -1,13 +1,11 @@
-// Stand-in for Android.OS: the saved-state bundle, the OS version the phone reports (StandIn.Phone.SdkInt)
+// Stand-in for Android.OS: the saved-state bundle (none is saved here), the OS version the phone reports (StandIn.Phone.SdkInt)
 // and the app's process.
 using System;
-using System.Collections.Generic;
 
 namespace Android.OS
 {
     public class Bundle : Java.Lang.Object
     {
-        public Dictionary<string, object> Values { get; } = new Dictionary<string, object>();
     }
 
     public enum BuildVersionCodes

@@ -18,8 +18,6 @@ namespace Android.Widget
         {
         }
 
-        public string Text { get; set; }
-
         public GravityFlags Gravity { get; set; } = GravityFlags.Top | GravityFlags.Left;
 
         /// <summary>The style resource last applied with SetTextAppearance.</summary>

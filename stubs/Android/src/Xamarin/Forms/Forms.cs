@@ -29,13 +29,9 @@ namespace Xamarin.Forms
     {
         public static bool IsInitialized { get; private set; }
 
-        /// <summary>The activity Forms was initialised with.</summary>
-        public static Context Context { get; private set; }
-
         public static void Init(Context activity, Bundle bundle)
         {
             StandIn.MainLoop.Attach();
-            Context = activity;
             Device.PlatformServices = new PlatformServices(activity);
             Device.Info = new DeviceInformation();
             Device.SetIdiom(TargetIdiom.Phone);

@@ -1,9 +1,6 @@
 // Stand-in for Xamarin.Forms.Platform.Android.FormsAppCompatActivity: the activity that shows a Forms
 // application. LoadApplication puts the app's pages on the stand-in screen (StandIn.Screen), and the
 // activity's lifecycle becomes the app's start, sleep and resume.
-using Android.Content;
-using Android.OS;
-
 namespace Xamarin.Forms.Platform.Android
 {
     public class FormsAppCompatActivity : AndroidX.AppCompat.App.AppCompatActivity
@@ -14,16 +11,6 @@ namespace Xamarin.Forms.Platform.Android
         public static int TabLayoutResource { get; set; }
 
         public static int ToolbarResource { get; set; }
-
-        protected override void OnCreate(Bundle savedInstanceState)
-        {
-            base.OnCreate(savedInstanceState);
-        }
-
-        protected override void OnNewIntent(Intent intent)
-        {
-            base.OnNewIntent(intent);
-        }
 
         protected void LoadApplication(Application application)
         {

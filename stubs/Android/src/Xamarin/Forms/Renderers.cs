@@ -217,15 +217,6 @@ namespace Xamarin.Forms.Platform.Android
         public BoxRenderer(Context context) : base(context)
         {
         }
-
-        protected override void OnElementChanged(ElementChangedEventArgs<BoxView> e)
-        {
-            base.OnElementChanged(e);
-            if (e.NewElement != null)
-            {
-                SetBackgroundColor(e.NewElement.Color.ToAndroid());
-            }
-        }
     }
 
     public class LabelRenderer : ViewRenderer<Label, global::Android.Widget.TextView>
@@ -237,22 +228,9 @@ namespace Xamarin.Forms.Platform.Android
         protected override void OnElementChanged(ElementChangedEventArgs<Label> e)
         {
             base.OnElementChanged(e);
-            if (e.NewElement != null)
+            if (e.NewElement != null && Control == null)
             {
-                if (Control == null)
-                {
-                    SetNativeControl(new global::Android.Widget.TextView(Context));
-                }
-                Control.Text = e.NewElement.FormattedText?.ToString() ?? e.NewElement.Text;
-            }
-        }
-
-        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
-        {
-            base.OnElementPropertyChanged(sender, e);
-            if (e.PropertyName == Label.TextProperty.PropertyName || e.PropertyName == Label.FormattedTextProperty.PropertyName)
-            {
-                Control.Text = Element.FormattedText?.ToString() ?? Element.Text;
+                SetNativeControl(new global::Android.Widget.TextView(Context));
             }
         }
     }
@@ -267,80 +245,33 @@ namespace Xamarin.Forms.Platform.Android
         protected override void OnElementChanged(ElementChangedEventArgs<Button> e)
         {
             base.OnElementChanged(e);
-            if (e.NewElement != null)
+            if (e.NewElement != null && Control == null)
             {
-                if (Control == null)
+                SetNativeControl(new global::Android.Widget.Button(Context));
+                // A finger's tap presses and releases the button before the click.
+                Control.Click += (s, a) =>
                 {
-                    SetNativeControl(new global::Android.Widget.Button(Context));
-                    // A finger's tap presses and releases the button before the click.
-                    Control.Click += (s, a) =>
-                    {
-                        ((IButtonController)Element)?.SendPressed();
-                        ((IButtonController)Element)?.SendReleased();
-                        ((IButtonController)Element)?.SendClicked();
-                    };
-                }
-                Control.Text = e.NewElement.Text;
-            }
-        }
-
-        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
-        {
-            base.OnElementPropertyChanged(sender, e);
-            if (e.PropertyName == Button.TextProperty.PropertyName)
-            {
-                Control.Text = Element.Text;
+                    ((IButtonController)Element)?.SendPressed();
+                    ((IButtonController)Element)?.SendReleased();
+                    ((IButtonController)Element)?.SendClicked();
+                };
             }
         }
     }
 
-    public class FormsEditText : global::Android.Widget.EditText
-    {
-        public FormsEditText(Context context) : base(context)
-        {
-        }
-    }
-
-    public abstract class EntryRendererBase<TControl> : ViewRenderer<Entry, TControl> where TControl : global::Android.Widget.EditText
-    {
-        protected EntryRendererBase(Context context) : base(context)
-        {
-        }
-
-        protected abstract TControl CreateNativeControl();
-
-        protected override void OnElementChanged(ElementChangedEventArgs<Entry> e)
-        {
-            base.OnElementChanged(e);
-            if (e.NewElement != null)
-            {
-                if (Control == null)
-                {
-                    SetNativeControl(CreateNativeControl());
-                }
-                Control.Text = e.NewElement.Text;
-            }
-        }
-
-        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
-        {
-            base.OnElementPropertyChanged(sender, e);
-            if (e.PropertyName == Entry.TextProperty.PropertyName)
-            {
-                Control.Text = Element.Text;
-            }
-        }
-    }
-
-    public class EntryRenderer : EntryRendererBase<FormsEditText>
+    public class EntryRenderer : ViewRenderer<Entry, global::Android.Widget.EditText>
     {
         public EntryRenderer(Context context) : base(context)
         {
         }
 
-        protected override FormsEditText CreateNativeControl()
+        protected override void OnElementChanged(ElementChangedEventArgs<Entry> e)
         {
-            return new FormsEditText(Context);
+            base.OnElementChanged(e);
+            if (e.NewElement != null && Control == null)
+            {
+                SetNativeControl(new global::Android.Widget.EditText(Context));
+            }
         }
     }
 }

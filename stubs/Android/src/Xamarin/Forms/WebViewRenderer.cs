@@ -80,13 +80,6 @@ namespace Xamarin.Forms.Platform.Android
             Controller?.SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, new UrlWebViewSource { Url = url }, url, WebNavigationResult.Success));
             base.OnPageFinished(view, url);
         }
-
-        public override void OnReceivedError(AWebView view, global::Android.Webkit.IWebResourceRequest request, global::Android.Webkit.WebResourceError error)
-        {
-            string url = request.Url.ToString();
-            Controller?.SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, new UrlWebViewSource { Url = url }, url, WebNavigationResult.Failure));
-            base.OnReceivedError(view, request, error);
-        }
     }
 }
 
@@ -99,7 +92,8 @@ namespace Xamarin.Forms.Platform.Android.AppCompat
     using AndroidSpecific = Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 
     /// <summary>Tabs: its first child holds the pager (the tab pages' views) and the tab bar, at the top
-    /// (TabLayout) or, when the page asks for it, at the bottom (BottomNavigationView).</summary>
+    /// (TabLayout) or, when the page asks for it, at the bottom (BottomNavigationView). The screen shows
+    /// the tabs' titles from the Forms page.</summary>
     public class TabbedPageRenderer : VisualElementRenderer<TabbedPage>
     {
         private ViewPager pager;
@@ -118,24 +112,8 @@ namespace Xamarin.Forms.Platform.Android.AppCompat
                 var layout = new ViewGroup(Context);
                 pager = new ViewPager(Context);
                 layout.AddView(pager);
-                if (AndroidSpecific.TabbedPage.GetToolbarPlacement(e.NewElement) == AndroidSpecific.ToolbarPlacement.Bottom)
-                {
-                    var bar = new BottomNavigationView(Context);
-                    foreach (var page in e.NewElement.Children)
-                    {
-                        bar.Tabs.Add(page.Title);
-                    }
-                    layout.AddView(bar);
-                }
-                else
-                {
-                    var bar = new TabLayout(Context);
-                    foreach (var page in e.NewElement.Children)
-                    {
-                        bar.Tabs.Add(page.Title);
-                    }
-                    layout.AddView(bar);
-                }
+                layout.AddView(AndroidSpecific.TabbedPage.GetToolbarPlacement(e.NewElement) == AndroidSpecific.ToolbarPlacement.Bottom
+                    ? new BottomNavigationView(Context) : (ViewGroup)new TabLayout(Context));
                 AddView(layout);
             }
         }
