@@ -233,14 +233,6 @@ namespace Android.Webkit
             return true;
         }
 
-        /// <summary>The page's script asks for camera or microphone; the chrome client answers the request.</summary>
-        public PermissionRequest RequestPermission(params string[] resources)
-        {
-            var request = new PermissionRequest(resources);
-            WebChromeClient.OnPermissionRequest(request);
-            return request;
-        }
-
         /// <summary>The page's script calls a bridge method (name.method(data)); returns what the method returned.</summary>
         public string CallJavascriptInterface(string name, string method, string data)
         {
