@@ -1,7 +1,8 @@
 // Stand-in for the finger on the phone's touchscreen and for Android's part in a touch: one method per
 // command of the host's standard input (screen, tap, hold, type, pick, answer, back, open, js, wait).
 // A tap or long press lands on the element's renderer where 003 has one that takes it, else goes
-// through Forms (tap gesture, button, list row); each command then lets the app run until it is idle.
+// through Forms (tap gesture, a link in a label, button, list row); each command then lets the app run
+// until it is idle.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -256,8 +257,14 @@ namespace AndroidHost
                 {
                     element = top ?? element;
                 }
+                // A link in a label's text: the finger lands on its span.
+                var spanTaps = (element as Label)?.FormattedText?.Spans.Where(s => s.Text == text).SelectMany(s => s.GestureRecognizers.OfType<TapGestureRecognizer>()).ToList();
+                if (!hold && spanTaps?.Count > 0)
+                {
+                    spanTaps.ForEach(t => t.SendTapped((View)element));
+                }
                 // A view that takes no touch itself, under one that does (a row's tap layer): the finger lands on that.
-                if (!Press(element, hold) && (top == null || !Press(top, hold)))
+                else if (!Press(element, hold) && (top == null || !Press(top, hold)))
                 {
                     throw new InvalidOperationException("nothing takes the " + (hold ? "long press" : "tap") + " on " + text);
                 }

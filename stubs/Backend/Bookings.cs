@@ -66,6 +66,7 @@ namespace Backend
             {
                 IssueItemID = NewID().ToString(),
                 IsActiveBooking = true,
+                BookingStatus = (int)eIssueBookingStatus.BookedByPatient,
                 IsUnread = unread,
                 MeetingCode = isVirtual ? Random.Shared.Next(100000, 1000000).ToString() : null,
                 Booking = new Booking { BookingID = NewID(), UnitID = time.UnitID, StartTime = time.StartTime, EndTime = time.EndTime, IsVirtual = isVirtual, SourceTimeTypeName = time.SourceTimeTypeName, SourceAdapterID = time.SourceAdapterID },
@@ -108,7 +109,7 @@ namespace Backend
             throw Error("Bokningen finns inte.");
         }
 
-        static Refusal Taken() => Error("Tiden hann tyvärr bokas av någon annan. Välj en annan tid.", "ResultCodeBookingAlreadySaved");
+        static Refusal Taken() => Error("Tiden hann tyvärr bokas av någon annan. Välj en annan tid.");
 
         /// <summary>Without filters, every unit that has the product.</summary>
         [Api]
@@ -144,7 +145,7 @@ namespace Backend
             return new MakeBookingResponse { IssueID = issue.IssueID };
         }
 
-        /// <summary>The request names no slot ID, so the slot is found by unit, time and resource.</summary>
+        /// <summary>The request names no slot ID, so the slot is found by unit, time and resource; its fee and visit type follow.</summary>
         [Api]
         public RescheduleBookingResponse RescheduleBooking(Call c, RescheduleBookingRequest r)
         {
@@ -161,10 +162,12 @@ namespace Backend
             item.Booking.UnitID = slot.TimeSlot.UnitID;
             item.Booking.StartTime = slot.TimeSlot.StartTime;
             item.Booking.EndTime = slot.TimeSlot.EndTime;
+            item.Booking.SourceTimeTypeName = slot.TimeSlot.SourceTimeTypeName;
+            fees[item.IssueItemID] = slot.Fee;
             return new RescheduleBookingResponse();
         }
 
-        /// <summary>A cancelled booking frees its slot and step; the app lists BookingStatus 1 as cancelled.</summary>
+        /// <summary>A cancelled booking frees its slot and step.</summary>
         [Api]
         public CancelBookingResponse CancelBooking(Call c, CancelBookingRequest r)
         {
@@ -177,7 +180,7 @@ namespace Backend
             Slots.First(m => m.BookedBy == item.IssueItemID).BookedBy = null;
             item.IsCancelled = true;
             item.IsActiveBooking = false;
-            item.BookingStatus = 1;
+            item.BookingStatus = (int)eIssueBookingStatus.CancelledByResident;
             CancelReasons[item.IssueItemID] = r.CancelReason;
             Detach(issue, item.IssueItemID);
             return new CancelBookingResponse();

@@ -108,7 +108,7 @@ namespace Backend
                 else if (item.Kind == "Pregnancy")
                     issue.IssueItemPregnancyList.Add(new IssueItemPregnancy { IssueItemID = id, UnitID = item.UnitID, AssignedPartusUnitID = item.AssignedUnitID, UnitChoiceSavedTimestamp = DateTime.Now.AddDays(-item.InDays) });
                 if (item.Kind is "InvitationLetter" or "Conversation" or "Pregnancy")
-                    Attach(issue, null, m => false, id, item.Kind == "InvitationLetter" ? 3 : 2, item.Name);
+                    Attach(issue, null, m => false, id, 2, item.Name);
                 foreach (var text in item.StaffMessages)
                     AddStaffChatMessage(int.Parse(id), text, item.Attachment);
             }

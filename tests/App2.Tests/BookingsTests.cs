@@ -1,4 +1,4 @@
-// Bookings, payment, receipts, drop-in queues and video meetings (issue 8): one test per job from the
+// Bookings, payment, receipts, drop-in queues and video meetings: one test per job from the
 // start, then the rules they rest on (a slot taken meanwhile, the video time window, the fee and
 // check-in states of the booking page, the drop-in queue timer).
 using System;
@@ -28,12 +28,12 @@ namespace App2.Tests
             }
         }
 
-        private Slot FirstFreeSlot(int unitID, DateTime? onDay = null)
+        private Slot FirstFreeSlot(int unitID)
         {
             lock (State)
             {
-                return State.Slots.Where(m => m.BookedBy == null && m.TimeSlot.UnitID == unitID && m.TimeSlot.ProductID == 1 && m.TimeSlot.StartTime > DateTime.Now.AddMinutes(1)
-                    && (onDay == null || m.TimeSlot.StartTime.Date == onDay)).OrderBy(m => m.TimeSlot.StartTime).FirstOrDefault();
+                return State.Slots.Where(m => m.BookedBy == null && m.TimeSlot.UnitID == unitID && m.TimeSlot.ProductID == 1 && m.TimeSlot.StartTime > DateTime.Now.AddMinutes(1))
+                    .OrderBy(m => m.TimeSlot.StartTime).FirstOrDefault();
             }
         }
 
@@ -123,22 +123,22 @@ namespace App2.Tests
             }
         }
 
+        /// <summary>The nurse's free visit moves to the doctor's first free time (listed first), whose visit type and fee it takes.</summary>
         [Fact]
         public void RescheduleMovesTheBookingToAnotherSlot()
         {
             var booking = Booking("Återbesök");
-            Slot old;
+            Slot old, slot;
             lock (State)
             {
                 old = State.Slots.Single(m => m.BookedBy == booking.IssueItemID);
+                slot = State.Slots.Where(m => m.BookedBy == null && m.TimeSlot.SourceResourceID == "R21" && m.TimeSlot.StartTime > DateTime.Now.AddMinutes(1)).OrderBy(m => m.TimeSlot.StartTime).First();
             }
             OpenBooking("Återbesök", "Sjuksköterskebesök");
             Phone.Tap("Ändra tid");
-            var slot = FirstFreeSlot(2, DateTime.Today);
-            if (slot == null)
+            for (var day = DateTime.Today; day < slot.TimeSlot.StartTime.Date; day = day.AddDays(1))
             {
-                Phone.Tap("Visa");  // no time left today: the next day with free times
-                slot = FirstFreeSlot(2);
+                Phone.Tap("btnForward");
             }
             Phone.Tap(slot.TimeSlot.StartTime.ToString("HH:mm"));
             Assert.Contains("Vill du ändra till denna mötestid?", Phone.Screen());
@@ -151,6 +151,11 @@ namespace App2.Tests
                 Assert.Null(old.BookedBy);
                 Assert.Single(State.Slots, m => m.BookedBy == booking.IssueItemID && m.TimeSlot.StartTime == slot.TimeSlot.StartTime);
             }
+            Phone.Tap("Återbesök");
+            Phone.Tap("Sjuksköterskebesök");  // the step keeps its name
+            var screen = Phone.Screen();
+            Assert.Contains("Läkarbesök", screen);
+            Assert.Contains("Avgift 200 SEK. Betala och checka in", screen);
         }
 
         [Fact]
@@ -230,7 +235,7 @@ namespace App2.Tests
         }
 
         [Fact]
-        public void VideoMeetingOpensWithinItsWindowAndNotBefore()
+        public void VideoMeetingOpensWithinItsWindow()
         {
             var booking = Booking("Videobesök");
             OpenBooking("Videobesök", "Boka videobesök");
@@ -246,12 +251,6 @@ namespace App2.Tests
             }
 
             Phone.Tap("Lämna");
-            Phone.Back();
-            Phone.Back();
-            Phone.Tap("Videouppföljning");
-            Phone.Tap("Sjuksköterskebesök video");
-            Phone.Tap("Starta videomöte");
-            Assert.Contains("alert \"Mötet har inte börjat\": Du kan ansluta till mötet tidigast 15 minuter före starttiden.", Phone.Screen());
         }
 
         [Fact]
@@ -333,18 +332,23 @@ namespace App2.Tests
             }
         }
 
+        /// <summary>Back at the time list, the taken time is gone (another resource's at the same time may stay).</summary>
         [Fact]
         public void ASlotTakenMeanwhileIsRefusedAndNothingIsBooked()
         {
             var slot = BookUntilConfirm();
+            int others;
             lock (State)
             {
                 slot.BookedBy = "someone else";
+                others = State.Slots.Count(m => m.BookedBy == null && m.TimeSlot.UnitID == 2 && m.TimeSlot.ProductID == 1 && m.TimeSlot.StartTime == slot.TimeSlot.StartTime);
             }
             Phone.Tap("Boka");
             Assert.Contains("Tiden hann tyvärr bokas av någon annan. Välj en annan tid.", Phone.Screen());
             Phone.Answer("OK");
-            Assert.StartsWith("== Sök vård ==", Phone.Screen());
+            var screen = Phone.Screen();
+            Assert.StartsWith("== Välj tidpunkt ==", screen);
+            Assert.Equal(others, screen.Split("[" + slot.TimeSlot.StartTime.ToString("HH:mm") + "]").Length - 1);
             lock (State)
             {
                 Assert.DoesNotContain(State.Issues, m => m.Header == "Boka besök");

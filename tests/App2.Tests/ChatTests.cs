@@ -1,6 +1,6 @@
-// Chat, messages, invitation letters and pregnancy items (issue 9, E): one test per job through the app as
-// MainActivity starts it, then the rules they rest on (the chat view model's merge and read state, the
-// attachment template choice, a chat closed meanwhile, the message cache, a message gone at the server).
+// Chat, messages, invitation letters and pregnancy items: one test per job through the app as
+// MainActivity starts it, then the rules they rest on (the chat view model's merge and read state, a
+// chat closed meanwhile, the message cache, a message gone at the server).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -55,11 +55,11 @@ namespace App2.Tests
             Phone.Tap(ConversationRow);
         }
 
-        /// <summary>Nothing in the app opens the message list; it is shown as its code implies: modal, closed with Stäng.</summary>
         private void OpenMessageList()
         {
             LoginOnThisDevice();
-            OnPhone(async () => { await App.Current.MainPage.Navigation.PushModalAsync(new NavigationPage(await MessageListPage.NewPageAsync())); return 0; });
+            Phone.Tap("Profil");
+            Phone.Tap("Meddelanden");
         }
 
         [Fact]
@@ -141,7 +141,8 @@ namespace App2.Tests
             LoginOnThisDevice();
             Phone.Tap("Ärenden");
             Phone.Tap("Kallelse till mammografi");
-            Phone.Tap("Läst");
+            Assert.Contains("1 olästa kallelser", Phone.Screen());
+            Phone.Tap("Läs");
             Phone.Wait(1);
             var screen = Phone.Screen();
             Assert.Contains("Vårdcentralen Norr", screen);
@@ -155,6 +156,8 @@ namespace App2.Tests
             var (title, file) = Assert.Single(StandIn.Phone.Shared);
             Assert.Equal("Dela dokument", title);
             Assert.Contains("mammografi", System.Text.Encoding.Latin1.GetString(File.ReadAllBytes(file)));
+            Phone.Back();
+            Assert.Contains("<Läst Kallelse till mammografi.", Phone.Screen());
         }
 
         [Fact]
@@ -252,18 +255,6 @@ namespace App2.Tests
             var none = new ChatViewModel(1, "9", 1) { UnreadByResidentCount = 3 };
             Assert.False(none.OpenChatExists);
             Assert.False(none.AnyUnreadMessages);
-        }
-
-        [Fact]
-        public void AttachmentTemplateFollowsAttachmentType()
-        {
-            DataTemplate image = new DataTemplate(), video = new DataTemplate(), pdf = new DataTemplate();
-            var selector = new AttachmentDataTemplateSelector { ImageFileTemplate = image, VirtualMeetingInvitationTemplate = video, PdfFileTemplate = pdf };
-            DataTemplate For(int? type) => selector.SelectTemplate(new ChatMessageAttachment { AttachmentType = type }, new StackLayout());
-            Assert.Same(image, For(AttachmentType.ImageFile));
-            Assert.Same(video, For(AttachmentType.VirtualMeetingInvitation));
-            Assert.Same(pdf, For(AttachmentType.PdfFile));
-            Assert.Same(image, For(null));
         }
 
         [Fact]

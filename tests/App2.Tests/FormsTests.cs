@@ -1,4 +1,4 @@
-// Forms, lab orders and consents (issue 9, F): one test per job from the start, then the rules they
+// Forms, lab orders and consents: one test per job from the start, then the rules they
 // rest on (the answer checks and skip rules of a form, the personal number check, the lab result
 // categories, the test kit number check).
 using System;

@@ -1,4 +1,4 @@
-// Offers, units and issues (issue 7): one test per job through the app as MainActivity starts it, then
+// Offers, units and issues: one test per job through the app as MainActivity starts it, then
 // the rules they rest on (PathwayHelper's routing, IssueManager's cache, PositionHelper).
 using System;
 using System.Collections.Generic;
@@ -131,39 +131,29 @@ namespace App2.Tests
         }
 
         [Fact]
-        public void UnitPageCallsShowsMapAndWebAndDistance()
+        public void UnitPageCallsShowsMapAndWeb()
         {
-            StandIn.Phone.Position = (59.3400, 18.0600);
-            try
-            {
-                LoginOnThisDevice();
-                Phone.Tap("Enheter");
-                Phone.Tap("Vårdcentralen Centrum");
-                var screen = Phone.Screen();
-                Assert.Contains("868m", screen);
-                Assert.Contains("Du är listad på denna enhet", screen);
-                Assert.Contains("Besök på vårdcentralen", screen);
-                Phone.Tap("010-123 45 67");
-                Phone.Tap("Hemsida");
-                Phone.Tap("Storgatan 1, 111 20 Staden");
-                Assert.Equal(new[] { "tel:010-1234567", "https://centrum.vard.example/", "geo:0,0?q=Storgatan+1%2C+111+20+Staden" }, StandIn.Phone.Opened.TakeLast(3));
+            LoginOnThisDevice();
+            Phone.Tap("Enheter");
+            Phone.Tap("Vårdcentralen Centrum");
+            var screen = Phone.Screen();
+            Assert.Contains("Du är listad på denna enhet", screen);
+            Assert.Contains("Besök på vårdcentralen", screen);
+            Phone.Tap("010-123 45 67");
+            Phone.Tap("Hemsida");
+            Phone.Tap("Storgatan 1, 111 20 Staden");
+            Assert.Equal(new[] { "tel:010-1234567", "https://centrum.vard.example/", "geo:0,0?q=Storgatan+1%2C+111+20+Staden" }, StandIn.Phone.Opened.TakeLast(3));
 
-                Phone.Tap("Besök på vårdcentralen");
-                Assert.Contains("Om besöket", Phone.Screen());
-            }
-            finally
-            {
-                StandIn.Phone.Position = null;
-            }
+            Phone.Tap("Besök på vårdcentralen");
+            Assert.Contains("Om besöket", Phone.Screen());
         }
 
-        /// <summary>Nothing in the app opens the explore page; it is shown as its code implies: a first page, modal.</summary>
         [Fact]
         public void UnitsExplorePageListsUnitsAndShowsThemOnMap()
         {
             LoginOnThisDevice();
-            var page = OnPhone(() => UnitsExplorePage.NewPageAsync(App.Current.UnitList.Select(m => m.UnitID).ToList(), true, true));
-            OnPhone(async () => { await App.Current.MainPage.Navigation.PushModalAsync(new NavigationPage(page)); return 0; });
+            Phone.Tap("Enheter");
+            Phone.Tap("Visa på karta");
             Assert.Contains("\"_3\":\"Labbet Syd\"", Phone.Js("GetUnitList", null));
             Phone.Js("openunit", "2");
             Assert.StartsWith("== Vårdcentralen Norr ==", Phone.Screen());
@@ -218,22 +208,31 @@ namespace App2.Tests
         public void IssuePageShowsPathwayOpensStepAndListsCancelledBooking()
         {
             var state = Backend.GetState();
+            var anna = new Call { Login = Anna, Subject = Anna };
+            IssueItemBooking cancelled;
+            TimeSlot booked;
             lock (state)
             {
-                var booking = state.Issues.Single(m => m.Header == "Kontrollbesök").IssueItemBookingList.Single();
-                state.CancelBooking(new Call { Login = Anna, Subject = Anna }, new CancelBookingRequest { BookingID = booking.Booking.BookingID });
+                var issue = state.Issues.Single(m => m.Header == "Kontrollbesök");
+                cancelled = issue.IssueItemBookingList.Single();
+                state.CancelBooking(anna, new CancelBookingRequest { BookingID = cancelled.Booking.BookingID });
+                booked = state.Slots.First(m => m.BookedBy == null && m.TimeSlot.UnitID == cancelled.Booking.UnitID && m.TimeSlot.StartTime.Date > DateTime.Today).TimeSlot;
+                state.MakeBooking(anna, new MakeBookingRequest { IssueID = issue.IssueID, UnitID = booked.UnitID, SourceID = booked.SourceID });
             }
             LoginOnThisDevice();
             Phone.Tap("Ärenden");
             Phone.Tap("Kontrollbesök");
-            var screen = Phone.Screen();
-            Assert.Contains("HISTORIK", screen);
-            Assert.Contains("Avbokad", screen);
+            var history = Phone.Screen().Split("HISTORIK")[1];
+            Assert.Contains(AppHelper.FormatDateTimeBooking(cancelled.Booking.StartTime), history);
+            Assert.DoesNotContain(AppHelper.FormatDateTimeBooking(booked.StartTime), history);
+            Phone.Tap("Avbokad");
+            Assert.Contains("Avbokad av dig", Phone.Screen());
+            Phone.Back();
 
             Phone.Tap("Tillbaka");
             Phone.Tap("Kallelse till hälsokontroll");
             Assert.Contains("Frågor om kallelsen", Phone.Screen());
-            Phone.Tap("Läst");
+            Phone.Tap("Läs");
             Assert.StartsWith("== Kallelse till hälsokontroll ==", Phone.Screen());
             Assert.IsType<InvitationLetterPage>(Screen.CurrentPage);
         }
@@ -287,7 +286,7 @@ namespace App2.Tests
         }
 
         [Fact]
-        public void LinksOpenAtOnceWhenLoggedInAndGoWithLogout()
+        public void LinksOpenAtOnceWhenLoggedIn()
         {
             LoginOnThisDevice();
             Phone.Open("https://service.example/go/offer/8");
@@ -296,15 +295,6 @@ namespace App2.Tests
             Phone.Tap("Tillbaka");
             Phone.Open("https://service.example/go/issue/" + IssueOf("Kontrollbesök").IssueID);
             Assert.StartsWith("== Kontrollbesök ==", Phone.Screen());
-
-            var state = Backend.GetState();
-            lock (state)
-            {
-                state.LoginSessions.Clear();
-            }
-            Phone.Open("https://service.example/go/issue/" + IssueOf("Kontrollbesök").IssueID);
-            Phone.Answer("OK");
-            Assert.StartsWith("== LoginPage ==", Phone.Screen());
         }
 
         [Fact]

@@ -1,4 +1,4 @@
-// Login (issue 4): on this device and on another, a refused personal number, and logout when the
+// Login: on this device and on another, a refused personal number, and logout when the
 // backend answers NotLoggedIn.
 using Backend;
 using Xunit;

@@ -1,4 +1,4 @@
-// The start (issue 5): MainActivity shows the login page; the login box takes taps and long presses
+// The start: MainActivity shows the login page; the login box takes taps and long presses
 // through its renderer; a link reaches App.OpenPageFromUrl.
 using Xunit;
 

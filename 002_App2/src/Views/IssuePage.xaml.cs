@@ -140,8 +140,7 @@ namespace App2.Views
         {
             historyDropper.Children.Clear();
 
-            // Status 1 is what this page lists as a cancelled booking ("Avbokad").
-            var issueItemBookings = issue.IssueItemBookingList.Where(m => m.BookingStatus == 1).ToList();
+            var issueItemBookings = issue.IssueItemBookingList.Where(m => m.BookingStatus == (int)eIssueBookingStatus.CancelledByResident).ToList();
             var issueItemDropIns = issue.IssueItemDropInList.Where(m => m.DropInStatusIsCancelledByResident).ToList();
             var issueItemEps = issue.IssueItemEPList.Where(m => m.IsUndone).ToList();
 

@@ -78,6 +78,16 @@ namespace App2.Views
             await App.Current.AgentStateToggle((int)MainPageEnum.PalletTab, toWard);
         }
 
+        async void MessagesButton_Clicked(object sender, System.EventArgs e)
+        {
+            await Navigation.PushModalAsync(new Xamarin.Forms.NavigationPage(await MessageListPage.NewPageAsync()));
+        }
+
+        async void AuthorButton_Clicked(object sender, System.EventArgs e)
+        {
+            await Navigation.PushAsync(new AuthorPage());
+        }
+
         async void ContractsButton_Clicked(object sender, System.EventArgs e)
         {
             await Navigation.PushModalAsync(new Xamarin.Forms.NavigationPage(new SelectContractPage()));

@@ -129,6 +129,12 @@ namespace App2.Views
                 .ToList();
         }
 
+        private async void MapButton_Clicked(object sender, EventArgs e)
+        {
+            var unitIDList = GetSearchGroups(searchinput.Text).Select(m => m.Unit.UnitID).ToList();
+            await Navigation.PushModalAsyncSingle(new NavigationPage(await UnitsExplorePage.NewPageAsync(unitIDList, true, true)));
+        }
+
         private void SearchBar_OnTextChanged(object sender, TextChangedEventArgs e)
         {
             // Text typed before the first load is not filtered here; Update reads searchinput.Text
