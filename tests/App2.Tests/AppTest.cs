@@ -7,6 +7,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using AndroidHost;
 using Microsoft.AspNetCore.Builder;
+using StandIn;
 using Xunit;
 
 namespace App2.Tests
@@ -37,6 +38,19 @@ namespace App2.Tests
         {
             Phone.Tap("boxViewWithLongPressGesture");
             Phone.Wait(3);
+        }
+
+        /// <summary>Runs app code on the phone's main thread until it and what it started are done.</summary>
+        protected static T OnPhone<T>(Func<Task<T>> work)
+        {
+            MainLoop.Attach();
+            var task = work();
+            for (int i = 0; i < 300 && !task.IsCompleted; i++)
+            {
+                MainLoop.Run(TimeSpan.FromMilliseconds(100));
+            }
+            MainLoop.RunUntilIdle();
+            return task.GetAwaiter().GetResult();
         }
 
         public void Dispose()

@@ -5,15 +5,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
 using _WELVOTRO.MobileCommon;
 using App2.Helpers;
 using App2.ViewModels;
-using App2.Views;
 using Backend;
 using SkiaSharp;
-using StandIn;
-using Xamarin.Forms;
 using Xunit;
 
 namespace App2.Tests
@@ -22,19 +18,6 @@ namespace App2.Tests
     {
         private const string Anna = "198001012387";
         private const string ConversationRow = "1 olästa meddelanden. Svara Frågor om kallelsen";
-
-        /// <summary>Runs app code on the phone's main thread until it and what it started are done.</summary>
-        private static T OnPhone<T>(Func<Task<T>> work)
-        {
-            MainLoop.Attach();
-            var task = work();
-            for (int i = 0; i < 300 && !task.IsCompleted; i++)
-            {
-                MainLoop.Run(TimeSpan.FromMilliseconds(100));
-            }
-            MainLoop.RunUntilIdle();
-            return task.GetAwaiter().GetResult();
-        }
 
         private T InState<T>(Func<Backend.State, T> read)
         {

@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading.Tasks;
 using _WELVOTRO.MobileCommon;
 using App2.Helpers;
 using App2.Managers;
@@ -24,19 +23,6 @@ namespace App2.Tests
         {
             MainLoop.Attach();
             return Screen.Pages.SelectMany(p => Screen.Elements(p)).ToList();
-        }
-
-        /// <summary>Runs app code on the phone's main thread until it and what it started are done.</summary>
-        private static T OnPhone<T>(Func<Task<T>> work)
-        {
-            MainLoop.Attach();
-            var task = work();
-            for (int i = 0; i < 300 && !task.IsCompleted; i++)
-            {
-                MainLoop.Run(TimeSpan.FromMilliseconds(100));
-            }
-            MainLoop.RunUntilIdle();
-            return task.GetAwaiter().GetResult();
         }
 
         private Issue IssueOf(string header)
