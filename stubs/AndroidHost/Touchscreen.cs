@@ -1,5 +1,5 @@
 // Stand-in for the finger on the phone's touchscreen and for Android's part in a touch: one method per
-// command of the host's standard input (screen, tap, hold, type, pick, answer, back, open, js, wait).
+// command of the host's standard input (screen, tap, hold, type, pick, pull, answer, back, open, js, wait).
 // A tap or long press lands on the element's renderer where 003 has one that takes it, else goes
 // through Forms (tap gesture, a link in a label, button, list row); each command then lets the app run
 // until it is idle.
@@ -47,6 +47,9 @@ namespace AndroidHost
                     var (picker, item) = Split(rest);
                     Pick(picker, item);
                     return null;
+                case "pull":
+                    Pull();
+                    return null;
                 case "answer":
                     Answer(rest);
                     return null;
@@ -68,7 +71,7 @@ namespace AndroidHost
         }
 
         /// <summary>What the screen shows: the page's title, the tab bar and toolbar, the text of its labels, buttons,
-        /// entries, pickers, list rows and web view in order, and an alert or action sheet on top.</summary>
+        /// entries, pickers, segments, map pins, list rows and web view in order, and an alert or action sheet on top.</summary>
         public string Screen()
         {
             MainLoop.Attach();
@@ -96,6 +99,16 @@ namespace AndroidHost
                         break;
                     case Picker picker:
                         lines.Add($"  {name}({picker.Title}): {text} <{string.Join(" | ", picker.Items)}>");
+                        break;
+                    case DatePicker _:
+                    case TimePicker _:
+                        lines.Add($"  {name}\"{text}\"");
+                        break;
+                    case Plugin.Segmented.Control.SegmentedControl segments:
+                        lines.Add("  " + string.Join(" | ", segments.Children.Select((s, i) => i == segments.SelectedSegment ? "[" + s.Text + "]" : s.Text)));
+                        break;
+                    case Xamarin.Forms.Maps.Map map:
+                        lines.AddRange(map.Pins.Select(p => "  pin: " + p.Label + " — " + p.Address));
                         break;
                     case Xamarin.Forms.WebView web:
                         var control = (Platform.GetRenderer(web) as WebViewRenderer)?.Control;
@@ -131,7 +144,8 @@ namespace AndroidHost
             return string.Join(Environment.NewLine, lines);
         }
 
-        /// <summary>A tap on the element whose text or x:Name is `text` (a tab or toolbar item by its title).</summary>
+        /// <summary>A tap on the element whose text or x:Name is `text` (a tab or toolbar item by its title, a segment
+        /// by its text, a map pin's info window by the pin's label).</summary>
         public void Tap(string text)
         {
             Touch(text, false);
@@ -156,19 +170,57 @@ namespace AndroidHost
             MainLoop.RunUntilIdle();
         }
 
-        /// <summary>Opens the picker with this x:Name or title, chooses the item and closes it.</summary>
+        /// <summary>Opens the picker with this x:Name or title (a date picker, yyyy-MM-dd, or time picker, HH:mm, by
+        /// x:Name), chooses the item and closes it.</summary>
         public void Pick(string name, string item)
         {
             MainLoop.Attach();
-            var picker = (Picker)Find(name, e => e is Picker p && (e.StyleId == name || p.Title == name));
-            int index = picker.Items.IndexOf(item);
-            if (!picker.IsEnabled || index < 0)
+            // A date or time picker shown only as its dialog is picked while the dialog is open.
+            var view = (View)(StandIn.Screen.Pages.SelectMany(p => StandIn.Screen.Elements(p, true)).FirstOrDefault(e => e.StyleId == name && e is View v && v.IsFocused && (e is DatePicker || e is TimePicker))
+                ?? Find(name, e => e.StyleId == name && (e is DatePicker || e is TimePicker) || e is Picker p && (e.StyleId == name || p.Title == name)));
+            if (!view.IsEnabled)
             {
-                throw new InvalidOperationException(picker.IsEnabled ? name + " has no item " + item : name + " is disabled");
+                throw new InvalidOperationException(name + " is disabled");
             }
-            SetFocus(picker, true);
-            picker.SelectedIndex = index;
-            SetFocus(picker, false);
+            Action choose;
+            switch (view)
+            {
+                case DatePicker date:
+                    var day = DateTime.ParseExact(item, "yyyy-MM-dd", CultureInfo.InvariantCulture);
+                    // The dialog offers no day outside the picker's range.
+                    if (day < date.MinimumDate.Date || day > date.MaximumDate)
+                    {
+                        throw new InvalidOperationException(name + " offers no day " + item);
+                    }
+                    choose = () => date.Date = day;
+                    break;
+                case TimePicker time:
+                    var clock = DateTime.ParseExact(item, "HH:mm", CultureInfo.InvariantCulture).TimeOfDay;
+                    choose = () => time.Time = clock;
+                    break;
+                default:
+                    var picker = (Picker)view;
+                    int index = picker.Items.IndexOf(item);
+                    if (index < 0)
+                    {
+                        throw new InvalidOperationException(name + " has no item " + item);
+                    }
+                    choose = () => picker.SelectedIndex = index;
+                    break;
+            }
+            SetFocus(view, true);
+            choose();
+            SetFocus(view, false);
+            MainLoop.RunUntilIdle();
+        }
+
+        /// <summary>A finger's pull on the list on screen that refreshes by one, as Android's refresh layout starts it.</summary>
+        public void Pull()
+        {
+            MainLoop.Attach();
+            var list = (IListViewController)OnScreen().OfType<ListView>().FirstOrDefault(l => l.IsPullToRefreshEnabled && ((IListViewController)l).RefreshAllowed)
+                ?? throw new InvalidOperationException("no list on screen refreshes by a pull");
+            list.SendRefreshing();
             MainLoop.RunUntilIdle();
         }
 
@@ -237,6 +289,8 @@ namespace AndroidHost
             MainLoop.Attach();
             var tabs = Ancestors(StandIn.Screen.CurrentPage).OfType<TabbedPage>().FirstOrDefault(t => t.Children.Any(c => c.Title == text));
             var item = Ancestors(StandIn.Screen.CurrentPage).OfType<Page>().SelectMany(p => p.ToolbarItems).FirstOrDefault(t => t.Text == text);
+            var segments = OnScreen().OfType<Plugin.Segmented.Control.SegmentedControl>().FirstOrDefault(s => s.Children.Any(c => c.Text == text));
+            var pin = OnScreen().OfType<Xamarin.Forms.Maps.Map>().SelectMany(m => m.Pins).FirstOrDefault(p => p.Label == text);
             if (tabs != null && !hold)
             {
                 tabs.CurrentPage = tabs.Children.First(c => c.Title == text);
@@ -244,6 +298,14 @@ namespace AndroidHost
             else if (item != null && !hold)
             {
                 ((IMenuItemController)item).Activate();
+            }
+            else if (segments != null && !hold)
+            {
+                segments.SelectedSegment = segments.Children.IndexOf(segments.Children.First(c => c.Text == text));
+            }
+            else if (pin != null && !hold)
+            {
+                pin.SendInfoWindowClick();
             }
             else
             {
@@ -369,6 +431,8 @@ namespace AndroidHost
                 Button button => button.Text ?? "",
                 InputView input => input.Text ?? "",
                 Picker picker => picker.SelectedIndex >= 0 ? picker.Items[picker.SelectedIndex] : "",
+                DatePicker date => date.Date.ToString(date.Format),
+                TimePicker time => DateTime.Today.Add(time.Time).ToString(time.Format),
                 TextCell cell => string.IsNullOrEmpty(cell.Detail) ? cell.Text : cell.Text + " — " + cell.Detail,
                 _ => null,
             };

@@ -48,7 +48,9 @@ namespace App2.Tests
             Assert.Contains("Hur hög är febern?", Phone.Screen());
             Phone.Type("valueEntry", "38,5");
             Phone.Tap("Nästa");
-            Phone.Tap("Nästa");  // the date and time as the pickers start
+            Phone.Pick("datePicker", DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd"));
+            Phone.Pick("timePicker", "08:30");
+            Phone.Tap("Nästa");
             Phone.Tap("Nästa");
             Assert.Contains("alert \"Bild saknas\"", Phone.Screen());
             Phone.Answer("OK");
@@ -60,6 +62,7 @@ namespace App2.Tests
             Assert.Contains("Ont i halsen", confirm);
             Assert.Contains("38" + System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator + "5 °C", confirm);
             Assert.Contains("Vårdcentralen Norr", confirm);
+            Assert.Contains(DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd") + " 08:30", confirm);
             Phone.Tap("Skicka");
             Phone.Wait(1);
             Assert.Contains("Tack! Vårdenheten har fått dina svar.", Phone.Screen());

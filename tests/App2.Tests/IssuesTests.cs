@@ -145,14 +145,10 @@ namespace App2.Tests
             Assert.StartsWith("== Vårdcentralen Norr ==", Phone.Screen());
 
             Phone.Back();
-            // A tap on the map's segment chooses it.
-            OnScreen().OfType<Plugin.Segmented.Control.SegmentedControl>().Single().SelectedSegment = 1;
-            MainLoop.RunUntilIdle();
-            var map = OnScreen().OfType<UnitMap>().Single();
-            Assert.Equal(new[] { "Vårdcentralen Centrum", "Vårdcentralen Norr", "Labbet Syd", "Förlossningen Centrallasarettet" }, map.Pins.Select(m => m.Label));
-            MainLoop.Attach();
-            map.Pins[2].SendInfoWindowClick();
-            MainLoop.RunUntilIdle();
+            Phone.Tap("Karta");
+            var pins = Phone.Screen().Split('\n').Where(l => l.Trim().StartsWith("pin: ")).Select(l => l.Trim());
+            Assert.Equal(new[] { "pin: Vårdcentralen Centrum — Storgatan 1", "pin: Vårdcentralen Norr — Norra vägen 10", "pin: Labbet Syd — Södra gatan 5", "pin: Förlossningen Centrallasarettet — Lasarettsvägen 1" }, pins);
+            Phone.Tap("Labbet Syd");
             Assert.StartsWith("== Labbet Syd ==", Phone.Screen());
         }
 
@@ -171,9 +167,7 @@ namespace App2.Tests
             {
                 state.Issues.RemoveAll(m => m.Header != "Kontrollbesök");
             }
-            MainLoop.Attach();
-            ((IListViewController)OnScreen().OfType<ListView>().Single()).SendRefreshing();
-            MainLoop.RunUntilIdle();
+            Phone.Pull();
             screen = Phone.Screen();
             Assert.Contains("Kontrollbesök", screen);
             Assert.DoesNotContain("Kallelse till hälsokontroll", screen);
@@ -182,9 +176,7 @@ namespace App2.Tests
             {
                 state.Issues.Clear();
             }
-            MainLoop.Attach();
-            ((IListViewController)OnScreen().OfType<ListView>().Single()).SendRefreshing();
-            MainLoop.RunUntilIdle();
+            Phone.Pull();
             Assert.Contains("Du har inte några ärenden ännu", Phone.Screen());
             Phone.Tap("Sök vård nu");
             Assert.StartsWith("== Sök vård ==", Phone.Screen());
