@@ -295,7 +295,7 @@ namespace App2.Helpers
             List<int> unitIDList;
             // An explicit unit list narrows the open queues to those units; an empty list allows
             // every open queue.
-            if (pathwayProduct.UnitIDList.Any())
+            if (pathwayProduct.UnitIDList != null && pathwayProduct.UnitIDList.Any())
             {
                 unitIDList = resp.DropInQueueInfoList.Where(m => m.IsOpen &&
                                 pathwayProduct.UnitIDList.ToList().Exists(x => x == m.UnitID))
@@ -438,7 +438,7 @@ namespace App2.Helpers
             {
                 // Units that GetUnits cannot resolve leave the form nowhere to be sent, so the
                 // flow stops before any request is made.
-                if (AppHelper.GetUnits(formManager.FormInfo.UnitIDList.ToList()).Count() == 0)
+                if (AppHelper.GetUnits(formManager.FormInfo.UnitIDList?.ToList()).Count() == 0)
                 {
                     await App.Current.MainPage.DisplayAlert("Det finns inga vårdenheter att skicka formuläret till. Kontakta support.", null, "OK");
                     changeBusyStateAction?.Invoke(false, changeBusyStateActionArg);
@@ -570,7 +570,7 @@ namespace App2.Helpers
             {
                 // With no preselected unit and no units on the product, there is nowhere to send
                 // the consent, and the user is told so.
-                if (pathwayProduct.UnitIDList.Count == 0)
+                if (pathwayProduct.UnitIDList == null || pathwayProduct.UnitIDList.Count == 0)
                 {
                     await App.Current.MainPage.DisplayAlert("Inga mottagande enheter", "Det finns tyvärr inga enheter som kan ta emot samtycket just nu.", "OK");
                     changeBusyStateAction?.Invoke(false, changeBusyStateActionArg);
