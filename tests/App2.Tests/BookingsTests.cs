@@ -398,6 +398,19 @@ namespace App2.Tests
             Assert.DoesNotContain("Betalning", Phone.Screen());
         }
 
+        /// <summary>Every unit's times loaded anew merge into that unit's one segment.</summary>
+        [Fact]
+        public void TimesLoadedAnewForEveryUnitKeepOneSegmentAUnit()
+        {
+            LoginOnThisDevice();
+            var manager = new App2.Managers.BookingManager { BookingInfo = new App2.Managers.BookingInfo { ProductID = 1 } };
+            int today = JSONHelper.DateToInt(DateTime.Today);
+            OnPhone(() => manager.GetTimeSlotsResponse(null, today));
+            manager.ReloadUnitCache();
+            var units = OnPhone(() => manager.GetTimeSlotsResponse(null, today)).TimeSlotUnitSegmentResponseList.Select(m => m.UnitID);
+            Assert.Equal(new[] { 1, 2 }, units.OrderBy(m => m));
+        }
+
         /// <summary>Each minute the page asks for its place in the queue, but only when what it knows is over two minutes old.</summary>
         [Fact]
         public void DropInQueueTimerPollsOnlyStaleQueueDataAndTheMeetingStarts()

@@ -210,12 +210,12 @@ namespace App2.Managers
                         if (ServiceClient.IsOk(resp))
                         {
                             this.TimeSlotsResponse.Result = resp.Result;
-                            var tSrList = this.TimeSlotsResponse.TimeSlotUnitSegmentResponseList;
-                            foreach (var unitSegment in resp.TimeSlotUnitSegmentResponseList)
+                            var tSrList = this.TimeSlotsResponse.TimeSlotUnitSegmentResponseList ?? new List<TimeSlotUnitSegmentResponse>();
+                            foreach (var unitSegment in resp.TimeSlotUnitSegmentResponseList ?? new List<TimeSlotUnitSegmentResponse>())
                             {
-                                // An existing segment is matched on the unitid argument, not on
-                                // the UnitID of the returned segment.
-                                var cachedUnitSegment = tSrList.FirstOrDefault(m => m.UnitID == unitid);
+                                // An existing segment is matched on the UnitID of the returned
+                                // segment.
+                                var cachedUnitSegment = tSrList.FirstOrDefault(m => m.UnitID == unitSegment.UnitID);
                                 if (cachedUnitSegment == null)
                                 {
                                     if (!takeFirstCount.HasValue)
@@ -253,7 +253,7 @@ namespace App2.Managers
                                     cachedUnitSegment.TimeSlotList.AddRange(unitSegment.TimeSlotList);
                                     // The segment is removed and added again, so a unit that was
                                     // updated moves to the end of the list.
-                                    tSrList.RemoveAll(m => m.UnitID == unitid);
+                                    tSrList.RemoveAll(m => m.UnitID == unitSegment.UnitID);
                                     tSrList.Add(cachedUnitSegment);
                                 }
                             }
