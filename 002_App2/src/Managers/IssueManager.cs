@@ -474,7 +474,7 @@ namespace App2.Managers
         var groupMeetingIssueItemInfoList = GetGroupMeetingIssueItemInfoList( groupMeetingID );
         if( groupMeetingIssueItemInfoList != null )
         {
-          foreach( var info in groupMeetingIssueItemInfoList )
+          foreach( var info in groupMeetingIssueItemInfoList.ToList( ) )
           {
             await HandleChatEvent( info.IssueItemID, info.IssueID, false, groupMeetingID );
           }
@@ -626,53 +626,58 @@ namespace App2.Managers
       }
 
       var issue = IssueList.FirstOrDefault( x => x.IssueID == issueID );
-      if( issue != null )
+      try
       {
-        bool loopFetchChat = false;
-        do
+        if( issue != null )
         {
-          if( fetchingChatStatus.ForceUpdateEntireIssue )
+          bool loopFetchChat = false;
+          do
           {
-            fetchingChatStatus.ForceUpdateEntireIssue = false;
-
-            await GetIssueResponse( issue.IssueID );
-          }
-          else
-          {
-            var model = GetChatViewModel( issueItemID );
-            model.GroupMeetingID = groupMeetingID;
-            // A value of -1 means nothing has been fetched yet; otherwise the highest message ID
-            // already shown is sent so only newer messages come back.
-            int lastFetchedChatMessageID = -1;
-            if( ( model.ChatMessageViewModelObservableCollection != null ) && ( model.ChatMessageViewModelObservableCollection.Count > 0 ) )
+            if( fetchingChatStatus.ForceUpdateEntireIssue )
             {
-              lastFetchedChatMessageID = model.ChatMessageViewModelObservableCollection.Select( m => m.ChatMessageID ).Max( );
+              fetchingChatStatus.ForceUpdateEntireIssue = false;
+
+              await GetIssueResponse( issue.IssueID );
+            }
+            else
+            {
+              var model = GetChatViewModel( issueItemID );
+              model.GroupMeetingID = groupMeetingID;
+              // A value of -1 means nothing has been fetched yet; otherwise the highest message ID
+              // already shown is sent so only newer messages come back.
+              int lastFetchedChatMessageID = -1;
+              if( ( model.ChatMessageViewModelObservableCollection != null ) && ( model.ChatMessageViewModelObservableCollection.Count > 0 ) )
+              {
+                lastFetchedChatMessageID = model.ChatMessageViewModelObservableCollection.Select( m => m.ChatMessageID ).Max( );
+              }
+
+              var chat = await FetchChat(issueItemID, issue.IssueID, lastFetchedChatMessageID, model.GroupMeetingID);
+              if( chat != null )
+              {
+                AddOrUpdateChat( chat );
+              }
             }
 
-            var chat = await FetchChat(issueItemID, issue.IssueID, lastFetchedChatMessageID, model.GroupMeetingID);
-            if( chat != null )
-            {
-              AddOrUpdateChat( chat );
-            }
-          }
+            // The signal is read and cleared together, so an event arriving after this point starts
+            // one more pass of the loop.
+            loopFetchChat                                    =   fetchingChatStatus.NewMessageSignalWhileFetching;
+            fetchingChatStatus.NewMessageSignalWhileFetching = false;
+          } while( loopFetchChat );
+        }
+        else
+        {
+          // this is very strange.. why are we getting chat message for an issue item without an issue
 
-          // The signal is read and cleared together, so an event arriving after this point starts
-          // one more pass of the loop.
-          loopFetchChat                                    =   fetchingChatStatus.NewMessageSignalWhileFetching;
-          fetchingChatStatus.NewMessageSignalWhileFetching = false;
-        } while( loopFetchChat );
+          await GetIssueResponse( issueID );
+        }
       }
-      else
+      finally
       {
-        // this is very strange.. why are we getting chat message for an issue item without an issue
-
-        await GetIssueResponse( issueID );
+        // The flags are reset after the loop so the next event for this item starts a new fetch.
+        fetchingChatStatus.IsFetchingChat         = false;
+        fetchingChatStatus.NewMessageSignalWhileFetching = false;
+        fetchingChatStatus.ForceUpdateEntireIssue = false;
       }
-
-      // The flags are reset after the loop so the next event for this item starts a new fetch.
-      fetchingChatStatus.IsFetchingChat         = false;
-      fetchingChatStatus.NewMessageSignalWhileFetching = false;
-      fetchingChatStatus.ForceUpdateEntireIssue = false;
     }
 
     private async Task<Chat> FetchChat( string issueItemID, int issueID, int lastFetchedChatMessageID, int? groupMeetingID )
