@@ -234,9 +234,9 @@ namespace App2.ViewModels
         {
             get
             {
-                // Throws if no connection data has been set yet, for example when IsModerator
+                // Empty if no connection data has been set yet, for example when IsModerator
                 // changes before UpdateOpenTokenConnectionData runs.
-                return _openTokenConnectionData.ModeratorTitle ?? "";
+                return _openTokenConnectionData?.ModeratorTitle ?? "";
             }
         }
 
