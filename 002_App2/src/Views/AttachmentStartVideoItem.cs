@@ -101,7 +101,7 @@ namespace App2.Views
             }
         }
         
-        public static BindableProperty ChatViewModelProperty = BindableProperty.Create(nameof(ChatViewModel), typeof(ViewModels.ChatViewModel), typeof(AttachmentStartVideoItem), defaultValue: null, defaultBindingMode: BindingMode.OneWayToSource, propertyChanged: HandleChatViewModelPropertyChanged);
+        public static BindableProperty ChatViewModelProperty = BindableProperty.Create(nameof(ChatViewModel), typeof(ViewModels.ChatViewModel), typeof(AttachmentStartVideoItem), defaultValue: null, defaultBindingMode: BindingMode.OneWay, propertyChanged: HandleChatViewModelPropertyChanged);
         
         public App2.ViewModels.ChatViewModel ChatViewModel
         {
@@ -118,7 +118,7 @@ namespace App2.Views
             }
         }
         
-        public static BindableProperty CanOpenVideoLinksProperty = BindableProperty.Create(nameof(CanOpenVideoLinks), typeof(bool), typeof(AttachmentStartVideoItem), defaultValue: null, defaultBindingMode: BindingMode.OneWayToSource, propertyChanged: HandleCanOpenVideoLinksPropertyChanged);
+        public static BindableProperty CanOpenVideoLinksProperty = BindableProperty.Create(nameof(CanOpenVideoLinks), typeof(bool), typeof(AttachmentStartVideoItem), defaultValue: null, defaultBindingMode: BindingMode.OneWay, propertyChanged: HandleCanOpenVideoLinksPropertyChanged);
 
         public bool CanOpenVideoLinks
         {
@@ -133,7 +133,7 @@ namespace App2.Views
             }
         }
         
-        public static BindableProperty IssueProperty = BindableProperty.Create(nameof(Issue), typeof(_WELVOTRO.MobileCommon.Issue), typeof(AttachmentStartVideoItem), defaultValue: null, defaultBindingMode: BindingMode.OneWayToSource, propertyChanged: HandleIssuePropertyChanged);
+        public static BindableProperty IssueProperty = BindableProperty.Create(nameof(Issue), typeof(_WELVOTRO.MobileCommon.Issue), typeof(AttachmentStartVideoItem), defaultValue: null, defaultBindingMode: BindingMode.OneWay, propertyChanged: HandleIssuePropertyChanged);
 
         public _WELVOTRO.MobileCommon.Issue Issue
         {
@@ -148,7 +148,7 @@ namespace App2.Views
             }
         }
 
-        public static BindableProperty ChatMessageViewModelProperty = BindableProperty.Create(nameof(ChatMessageViewModel), typeof(ViewModels.ChatMessageViewModel), typeof(AttachmentStartVideoItem), defaultValue: null, defaultBindingMode: BindingMode.OneWayToSource, propertyChanged: HandleChatMessageViewModelPropertyChanged);
+        public static BindableProperty ChatMessageViewModelProperty = BindableProperty.Create(nameof(ChatMessageViewModel), typeof(ViewModels.ChatMessageViewModel), typeof(AttachmentStartVideoItem), defaultValue: null, defaultBindingMode: BindingMode.OneWay, propertyChanged: HandleChatMessageViewModelPropertyChanged);
         
         public App2.ViewModels.ChatMessageViewModel ChatMessageViewModel
         {
@@ -273,6 +273,7 @@ namespace App2.Views
         
         protected override void OnPropertyChanged(string propertyName = null)
         {
+            base.OnPropertyChanged(propertyName);
             this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
