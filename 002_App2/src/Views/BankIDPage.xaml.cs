@@ -20,6 +20,7 @@ namespace App2.Views
         public ContractViewModel viewModel;
         Page _callingPage;
         readonly IssueItemContract _issueItemContract;
+        int _signingGeneration;
 
         public ContractPage(IssueItemContract issueItemContract, ContractManager contractManager)
         {
@@ -351,6 +352,7 @@ namespace App2.Views
             if (!viewModel.CanCancel)
                 return;
 
+            _signingGeneration++;
             viewModel.State = State.NotSigning;
         }
 
@@ -371,7 +373,11 @@ namespace App2.Views
             if (!viewModel.IsSigning)
                 return;
 
+            var generation = _signingGeneration;
             await Task.Delay(2000);
+
+            if (!viewModel.IsSigning || generation != _signingGeneration)
+                return;
 
             string url = App.Current.Settings.GrandIDHost + "/GetSession";
             url += "?authenticateServiceKey=" + App.Current.AuthenticationServiceManager.SelectedLoginMethod.GrandApiAuthenticateServiceKey;
