@@ -79,7 +79,7 @@ namespace App2.Views
                 if (!ServiceClient.HandleIllegalCharsError(respCancel?.Result?.ResultText, cancelReason))
                 {
                     // Visa generellt felmeddelande
-                    await ServiceClient.HandleGeneralError(respCancel.Result);
+                    await ServiceClient.HandleGeneralError(respCancel?.Result);
                 }
 
                 _viewModel.IsBusy = false;
@@ -95,13 +95,13 @@ namespace App2.Views
             if (!ServiceClient.IsOk(resp))
             {
                 fullpage.Children.Remove(progress);
-                // When the issue-list response is null, IsBusy stays true, which keeps the button
-                // and back navigation blocked.
+                // When the issue-list response is null, no error dialog is shown, but IsBusy is
+                // still cleared so the button and back navigation work again.
                 if (resp != null)
                 {
                     await ServiceClient.HandleGeneralError(resp?.Result);
-                    _viewModel.IsBusy = false;
                 }
+                _viewModel.IsBusy = false;
                 return;
             }
 
