@@ -55,13 +55,19 @@ namespace App2.Views
 		}
 
 		/// <summary>
-		/// Each property change attaches a handler that moves focus to NextEntry when typing is
-		/// completed.
+		/// Each property change ensures a single handler is attached that moves focus to NextEntry
+		/// when typing is completed.
 		/// </summary>
 		protected override void OnPropertyChanged([CallerMemberName] string propertyName = null)
 		{
 			base.OnPropertyChanged(propertyName);
-			Completed += (sender, e) => OnNext();
+			Completed -= HandleCompleted;
+			Completed += HandleCompleted;
+		}
+
+		private void HandleCompleted(object sender, System.EventArgs e)
+		{
+			OnNext();
 		}
 
 		/// <summary>
