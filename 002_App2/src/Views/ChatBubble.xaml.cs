@@ -365,6 +365,7 @@ namespace App2.Views
         /// </summary>
         protected override void OnPropertyChanged(String propertyName)
         {
+            base.OnPropertyChanged(propertyName);
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
