@@ -10,7 +10,7 @@ namespace App2.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ChatBubbleWithFormAttachment : ContentView, INotifyPropertyChanged
     {
-        public static BindableProperty FormManagerProperty = BindableProperty.Create("FormManager", typeof(FormManager), typeof(ChatBubbleWithFormAttachment), null, BindingMode.OneWayToSource, propertyChanged: HandleFormManagerPropertyChanged);
+        public static BindableProperty FormManagerProperty = BindableProperty.Create("FormManager", typeof(FormManager), typeof(ChatBubbleWithFormAttachment), null, BindingMode.OneWay, propertyChanged: HandleFormManagerPropertyChanged);
         
         private bool isOutbound = true;
         public ChatBubbleWithFormAttachment()
@@ -160,6 +160,7 @@ namespace App2.Views
 
         protected override void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
+            base.OnPropertyChanged(propertyName);
             this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
