@@ -71,8 +71,8 @@ namespace App2.Views {
                 // and a ≈ 8.49.
                 float a = (float)Math.Sqrt(Math.Pow(arm, 2) / 8);
 
-                canvas.DrawLine(new SkiaSharp.SKPoint(radius-a, radius-a), new SkiaSharp.SKPoint(radius+a, radius+a), strokePaint);
-                canvas.DrawLine(new SkiaSharp.SKPoint(radius-a, radius + a), new SkiaSharp.SKPoint(radius + a, radius - a), strokePaint);
+                canvas.DrawLine(new SkiaSharp.SKPoint(center.X-a, center.Y-a), new SkiaSharp.SKPoint(center.X+a, center.Y+a), strokePaint);
+                canvas.DrawLine(new SkiaSharp.SKPoint(center.X-a, center.Y + a), new SkiaSharp.SKPoint(center.X + a, center.Y - a), strokePaint);
 
             }
 
