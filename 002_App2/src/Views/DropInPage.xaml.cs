@@ -287,9 +287,9 @@ namespace App2.Views
                 if (result.ResultCode == "GivenOfferNotPossible")
                 {
                     await ServiceClient.HandleGeneralError(issueItemDropInResponse?.Result);
-                    // This page is closed as a modal here, even when it was pushed onto the
-                    // navigation stack.
-                    await Navigation.PopModalAsync();
+                    // This page is closed the same way it was opened.
+                    postAction?.Invoke();
+                    await NavigateBack();
                 }
                 else if (result.ResultCode == "ResidentAlreadyInDropInQueue")
                 {
@@ -504,9 +504,10 @@ namespace App2.Views
                     _dropInViewModel.PropagateChanges();
                 }
 
-                // If the page disappeared during the await above, _timer is null here and this
-                // line throws.
-                _timer.Enabled = true;
+                // If the page disappeared during the await above, _timer is null here and is
+                // left alone.
+                if (_timer != null)
+                    _timer.Enabled = true;
             });
         }
 
