@@ -33,7 +33,7 @@ namespace App2.Views
                 typeof(ChatViewModel),
                 typeof(FileStorageImage),
                 default(ChatViewModel),
-                BindingMode.OneWayToSource,
+                BindingMode.OneWay,
                 null,
                 HandleChatViewModelPropertyChanged
                 );
@@ -55,7 +55,7 @@ namespace App2.Views
                 typeof(string),
                 typeof(FileStorageImage),
                 default(string),
-                BindingMode.OneWayToSource,
+                BindingMode.OneWay,
                 null,
                 HandleFileGuidPropertyChanged
                 );
@@ -77,7 +77,7 @@ namespace App2.Views
                 typeof(double),
                 typeof(FileStorageImage),
                 null,
-                BindingMode.OneWayToSource,
+                BindingMode.OneWay,
                 null,
                 HandleImageWidthPropertyChanged
                 );
@@ -101,7 +101,7 @@ namespace App2.Views
                 typeof(double),
                 typeof(FileStorageImage),
                 null,
-                BindingMode.OneWayToSource,
+                BindingMode.OneWay,
                 null,
                 HandleImageHeightPropertyChanged
                 );
@@ -128,6 +128,8 @@ namespace App2.Views
             // passes a null meeting id.
             if (!String.IsNullOrWhiteSpace(FileGuid))
             {
+                // Posted so it runs after any earlier hide from DeletePhoto.
+                Device.BeginInvokeOnMainThread(() => imageView.IsVisible = true);
                 imageView.Source = new FileStorageImageSource(
                     FileGuid,
                     ChatViewModel?.GroupMeetingID,
@@ -215,6 +217,7 @@ namespace App2.Views
         public event PropertyChangedEventHandler PropertyChanged;
         protected override void OnPropertyChanged(string propertyName)
         {
+            base.OnPropertyChanged(propertyName);
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
