@@ -56,10 +56,11 @@ namespace App2.Views
         }
 
         /// <summary>
-        /// Raises only the event declared below, which this class maps to INotifyPropertyChanged.
+        /// Raises the inherited notification and the event declared below, which this class maps to INotifyPropertyChanged.
         /// </summary>
         protected override void OnPropertyChanged(string propertyName)
         {
+            base.OnPropertyChanged(propertyName);
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
