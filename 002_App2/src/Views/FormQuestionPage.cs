@@ -496,7 +496,7 @@ namespace App2.Views
 
             // Next is enabled for any non-empty text. The length check below works on the same
             // value.
-            nextButton.IsEnabled = e.NewTextValue.Count() > 0;
+            nextButton.IsEnabled = size > 0;
 
             CountLabel.Text = $"({size}/{MaxCharacterCount})";
 
