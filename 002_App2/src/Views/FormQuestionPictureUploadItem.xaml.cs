@@ -68,44 +68,52 @@ namespace App2.Views
 						return;
 
 					_isProcessing = true;
-
-					// The destroy button is shown only when a picture is loaded; a null title
-					// leaves it out of the action sheet.
-					string deleteTiteString = null;
-					if (imageView.ImageIsLoaded)
+					try
 					{
-						deleteTiteString = "Ta bort bild";
-					}
+						// The destroy button is shown only when a picture is loaded; a null title
+						// leaves it out of the action sheet.
+						string deleteTiteString = null;
+						if (imageView.ImageIsLoaded)
+						{
+							deleteTiteString = "Ta bort bild";
+						}
 
-					var action = await Application.Current.MainPage.DisplayActionSheet("Ladda upp bild", "Avbryt", deleteTiteString, "Starta kamera", "Välj från bibliotek");
-					switch (action)
+						var action = await Application.Current.MainPage.DisplayActionSheet("Ladda upp bild", "Avbryt", deleteTiteString, "Starta kamera", "Välj från bibliotek");
+						switch (action)
+						{
+							case "Starta kamera":
+								var result1 = await AppHelper.AskForCameraPermissions();
+								if (result1)
+								{
+									await TakePhoto();
+								}
+								break;
+
+							case "Välj från bibliotek":
+								var result2 = await AppHelper.AskForCameraPermissions();
+								if (result2)
+								{
+									await PickPhoto();
+								}
+								break;
+
+							case "Ta bort bild":
+								// Only a user-initiated delete runs the completion callback; a failed
+								// upload or download clears the picture without it.
+								DeletePhoto(true);
+								break;
+						}
+					}
+					catch (Exception)
 					{
-						case "Starta kamera":
-							var result1 = await AppHelper.AskForCameraPermissions();
-							if (result1)
-							{
-								await TakePhoto();
-							}
-							break;
-
-						case "Välj från bibliotek":
-							var result2 = await AppHelper.AskForCameraPermissions();
-							if (result2)
-							{
-								await PickPhoto();
-							}
-							break;
-
-						case "Ta bort bild":
-							// Only a user-initiated delete runs the completion callback; a failed
-							// upload or download clears the picture without it.
-							DeletePhoto(true);
-							break;
+						await Application.Current.MainPage.DisplayAlert("Fel", "Ett internt fel uppstod. Försök igen.", "OK");
 					}
-
-					// This reset runs only after the chosen action has been awaited to the end,
-					// including the whole upload.
-					_isProcessing = false;
+					finally
+					{
+						// This reset runs after the chosen action has finished or failed,
+						// including the whole upload.
+						_isProcessing = false;
+					}
 				})
 			});
 		}
