@@ -85,7 +85,7 @@ namespace App2.Views
         typeof(System.Windows.Input.ICommand),
         typeof(ImageView),
         defaultValue: null,
-        defaultBindingMode: BindingMode.OneWayToSource,
+        defaultBindingMode: BindingMode.OneWay,
         propertyChanged: HandleBeginUploadCommandPropertyChanged);
 
         private bool upLoadingInProgress;
@@ -103,7 +103,7 @@ namespace App2.Views
                 typeof(object),
                 typeof(ImageView),
                 defaultValue: null,
-                defaultBindingMode: BindingMode.OneWayToSource,
+                defaultBindingMode: BindingMode.OneWay,
                 propertyChanged: HandleBeginUploadCommandParameterPropertyChanged);
 
         public object BeginUploadCommandParameter
@@ -130,7 +130,7 @@ namespace App2.Views
         typeof(System.Windows.Input.ICommand),
         typeof(ImageView),
         defaultValue: null,
-        defaultBindingMode: BindingMode.OneWayToSource,
+        defaultBindingMode: BindingMode.OneWay,
         propertyChanged: HandleUploadFinishedCommandPropertyChanged);
 
         public System.Windows.Input.ICommand UploadFinishedCommand
@@ -145,7 +145,7 @@ namespace App2.Views
                 typeof(object),
                 typeof(ImageView),
                 defaultValue: null,
-                defaultBindingMode: BindingMode.OneWayToSource,
+                defaultBindingMode: BindingMode.OneWay,
                 propertyChanged: HandleUploadFinishedCommandParameterPropertyChanged);
 
         public object UploadFinishedCommandParameter
@@ -451,7 +451,7 @@ namespace App2.Views
         }
 
         /// <summary>
-        /// OneWayToSource properties write back to themselves here. Setting a property to its
+        /// These handlers write each property back to itself. Setting a property to its
         /// current value does not raise another change, so this does not recurse.
         /// </summary>
         static void HandleBeginUploadCommandPropertyChanged(BindableObject bindable,
