@@ -50,10 +50,10 @@ namespace App2.Views
                         await ServiceClient.HandleGeneralError(resp.Item1.Result);
                     return;
                 }
-                // If the issue is no longer in the list this yields null and the following Redraw
-                // and SetBookingRead dereference it.
+                // If the issue is no longer in the list the current issue is kept for Redraw and
+                // SetBookingRead.
                 issue = App.Current.IssueManager.IssueList.
-                FirstOrDefault(m => m.IssueID == issue.IssueID);
+                FirstOrDefault(m => m.IssueID == issue.IssueID) ?? issue;
                 Redraw();
             }
             SetBookingRead();
@@ -323,6 +323,7 @@ namespace App2.Views
                 // means care has started.
                 var anyCommingBookings =
                 issue.IssueItemBookingList != null &&
+                issue.Pathway?.PathwayStepList != null &&
                 issue.Pathway.PathwayStepList.Any(m => issue.IssueItemBookingList.Select(n => n.IssueItemID).ToList().Contains(m.IssueItemID) && m.StepStatus == 2);
 
                 string stopReasonText;
