@@ -75,6 +75,7 @@ namespace App2.Views
 
 			if (await ServiceClient.IsLoggedOut(resp.response))
 			{
+				_pm.IsWorking = false;
 				return;
 			}
 
