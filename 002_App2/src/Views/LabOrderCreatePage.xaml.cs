@@ -288,9 +288,12 @@ namespace App2.Views
             // FirstOrDefault on a projected int gives 0 when no unit matches, so 0 is the "not
             // found" case here. The null check alone would never trigger.
             int? senderunitid = App.Current.UnitList.Where(m => m.UnitIdentifier == unitoffer.OwnerUnitID).Select(m => m.UnitID).FirstOrDefault();
-            // This early return leaves the progress overlay on screen. Only loading is reset.
+            // This early return removes the progress overlay and resets loading.
             if (senderunitid == null || senderunitid == 0)
             {
+                progress.SetDone("Fel...");
+                this.fullpage.Children.Remove(progress);
+
                 await App.Current.MainPage.DisplayAlert("Fel", "Just nu går det inte göra beställning från enhet med id " + unitoffer.OwnerUnitID + ". Försök igen senare", "OK");
                 this.setLoading(false);
                 return;
