@@ -411,12 +411,14 @@ namespace App2.Views
             if (!this.IsVisible)
                 return; // If cancelled while waiting for response
 
+            var currentLoginCountID = LoginCountID;
+
             // Each poll waits 2000 ms before asking the broker, so a pending session is checked
             // about every two seconds.
             await Task.Delay(2000);
 
             // Re-checked after the delay because the user may cancel during those two seconds.
-            if (!this.IsVisible)
+            if (!this.IsVisible || currentLoginCountID != LoginCountID)
                 return; // If cancelled while waiting for response
 
             string apiRequestPath = App.Current.Settings.GrandIDHost + "/GetSession";
