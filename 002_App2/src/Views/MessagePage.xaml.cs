@@ -202,7 +202,10 @@ namespace App2.Views {
             {
                 Device.BeginInvokeOnMainThread(async () =>
                 {
-                    int unitID = int.Parse(sUnitID);
+                    if (!int.TryParse(sUnitID, out int unitID))
+                    {
+                        return;
+                    }
 
                     if (isOpening)
                     {
