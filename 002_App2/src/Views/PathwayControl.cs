@@ -182,13 +182,13 @@ namespace App2.Views {
 		}
 
 		/// <summary>
-		/// Creates and starts loading the booking manager only once. Later calls return at once,
-		/// even if they pass another product, and no later call replaces the first manager.
+		/// Creates and starts loading the booking manager once per next step. Later calls for the
+		/// same step return at once, even if they pass another product.
 		/// </summary>
 		void CreateNextPathwayStepBookingManager(PathwayProduct pathwayProduct) {
-			// Locking to ensure that this function isn't executed more than once
+			// Locking to ensure that this function isn't executed more than once for the same step
 			lock (_bookingManagerCreateLock) {
-				if (_bookingManager != null) {
+				if (_bookingManager != null && _bookingManager.PathwayStep == nextPathwayStep) {
 					return;
 				}
 				var tuple = Managers.BookingManager.CalculateHasFormAttachmentAndGetPatientReason(
