@@ -66,13 +66,15 @@ namespace App2.Views
 
             var resp = await App.Current.IssueManager.GetIssueListResponse(true);
             bool loggedOut = await ServiceClient.IsLoggedOut(resp.Item1);
-            // On a logged-out or error response the list stays refreshing and the page stays
-            // initialized, so it is never reloaded.
+            // On a logged-out response the list stays refreshing and the page stays initialized;
+            // after an error the next appearance loads again.
             if (loggedOut) { return; }
 
             if (!ServiceClient.IsOk(resp.Item1))
             {
                 await ServiceClient.HandleGeneralError(resp.Item1.Result);
+                _isInitialized = false;
+                list.IsRefreshing = false;
                 return;
             }
 
@@ -131,7 +133,7 @@ namespace App2.Views
         {
             // Filtering waits until loading has set FavouriteUnitIDList, which GetSearchGroups
             // reads.
-            if (!_isInitialized) return;
+            if (FavouriteUnitIDList == null) return;
             list.ItemsSource = GetSearchGroups(e.NewTextValue);
         }
 
