@@ -220,10 +220,14 @@ namespace App2.Views
 
         void ShowOnMap()
         {
-            string address = labelAddress.Text;
+            string address = AppHelper.Address(unit);
             if (string.IsNullOrWhiteSpace(address))
             {
-                return;
+                if (string.IsNullOrWhiteSpace(unit.Latitude) || string.IsNullOrWhiteSpace(unit.Longitude))
+                {
+                    return;
+                }
+                address = unit.Latitude.Trim() + "," + unit.Longitude.Trim();
             }
 
             string path = "";
