@@ -82,12 +82,15 @@ namespace App2.Views
                 HeightRequest = 400,
                 DynamicSize = false
             };
-            // The web page calls this with the unit ID as a string. The ID must parse as an int.
+            // The web page calls this with the unit ID as a string. One that is not an int opens nothing.
             webView.RegisterJavaScriptActionCallback("openunit", (string unitID) =>
             {
                 Device.BeginInvokeOnMainThread(async () =>
                 {
-                    var unitIDX = int.Parse(unitID);
+                    if (!int.TryParse(unitID, out int unitIDX))
+                    {
+                        return;
+                    }
                     // A tap that arrives while a unit page is still being pushed is dropped, so
                     // rapid taps cannot open duplicate pages. This flag is shared with the map
                     // pins.
@@ -183,7 +186,7 @@ namespace App2.Views
             }
         }
 
-        void SetPinsAndZoom()
+        async void SetPinsAndZoom()
         {
             var pins = new List<UnitPin>();
             var unitList = App.Current.UnitList.Where(m => unitIDList.Contains(m.UnitID)).Where(m => m.IsActiveInExternalSystem).ToList();
@@ -237,7 +240,7 @@ namespace App2.Views
             }
             else
             {
-                var position = PositionHelper.GetMyPosition().Result;
+                var position = await PositionHelper.GetMyPosition();
                 if (position != null)
                 {
                     var span = MapSpan.FromCenterAndRadius(new Position(position.Latitude, position.Longitude), Distance.FromKilometers(10));
