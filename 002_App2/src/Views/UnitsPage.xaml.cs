@@ -93,6 +93,7 @@ namespace App2.Views
 
             if (!ServiceClient.IsOk(resp.response))
             {
+                IsInitialized = false;
                 list.IsRefreshing = false;
                 return;
             }
