@@ -123,6 +123,7 @@ namespace App2.Views
         public event PropertyChangedEventHandler PropertyChanged;
         protected override void OnPropertyChanged(string propertyName)
         {
+            base.OnPropertyChanged(propertyName);
             this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
