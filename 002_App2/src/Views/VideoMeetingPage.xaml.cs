@@ -321,6 +321,7 @@ namespace App2.Views
         {
             HeaderText = "Anslutningen avslutades";
             ClearVideos();
+            OnPropertyChanged(null);
         }
         private void OpenTokHandler_OnRaisedHand(object sender, EventArgs e)
         {
