@@ -70,6 +70,11 @@ namespace App2.Droid
                 isTimerStarted = true;
                 Device.StartTimer(TimeSpan.FromSeconds(1), () =>
                 {
+                    // The timer ends when the web view is destroyed.
+                    if (view.Handle == IntPtr.Zero)
+                    {
+                        return false;
+                    }
                     Device.InvokeOnMainThreadAsync(async () =>
                     {
                         if (_extendedWebView != null)

@@ -9,6 +9,9 @@ namespace Java.Lang
     {
         private bool disposed;
 
+        /// <summary>The Java peer's handle: zero once the object is disposed.</summary>
+        public IntPtr Handle => disposed ? IntPtr.Zero : new IntPtr(1);
+
         public void Dispose()
         {
             if (!disposed)

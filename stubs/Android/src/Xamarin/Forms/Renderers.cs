@@ -204,6 +204,17 @@ namespace Xamarin.Forms.Platform.Android
             Control = control;
             AddView(control);
         }
+
+        /// <summary>The native control goes with its renderer.</summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && Control != null)
+            {
+                RemoveView(Control);
+                Control.Dispose();
+            }
+            base.Dispose(disposing);
+        }
     }
 
     /// <summary>A page: the view its content's views go in.</summary>
