@@ -29,6 +29,11 @@ namespace App2.Droid
         protected override void OnElementChanged(ElementChangedEventArgs<Xamarin.Forms.WebView> e)
         {
             base.OnElementChanged(e);
+
+            if (e.OldElement != null)
+            {
+                CleanupResources(e.OldElement as ExtendedWebView);
+            }
             
             if (e.NewElement != null)
             {
@@ -76,9 +81,8 @@ namespace App2.Droid
             }
 
             // PostData takes precedence; its string is sent UTF-8 encoded as the body to Url.
-            if (Control != null)
+            if (Control != null && Element is ExtendedWebView currentElement)
             {
-                var currentElement = Element as ExtendedWebView;
                 if (currentElement.PostData != null)
                 {
                     var postData = Encoding.UTF8.GetBytes(currentElement.PostData);
@@ -88,11 +92,6 @@ namespace App2.Droid
                 {
                     Control.LoadUrl(currentElement.Url);
                 }
-            }
-
-            if (e.OldElement != null)
-            {
-                CleanupResources();
             }
         }
 
@@ -104,9 +103,8 @@ namespace App2.Droid
             Control.LoadUrl("about:blank");
         }
 
-        void CleanupResources()
+        void CleanupResources(ExtendedWebView oldExtendedWebView)
         {
-            var oldExtendedWebView = Element as ExtendedWebView;
             // The bridge is removed only when it was added, matching the UseJavaScriptCallbacks
             // check.
             if(oldExtendedWebView.UseJavaScriptCallbacks)
@@ -125,7 +123,7 @@ namespace App2.Droid
         {
             if (disposing)
             {
-                CleanupResources();
+                CleanupResources(Element as ExtendedWebView);
             }
 
             base.Dispose(disposing);
