@@ -81,6 +81,7 @@ namespace App2.Droid
 		protected override void OnNewIntent(Android.Content.Intent intent)
 		{
 			string url = intent.DataString;
+			FirebasePushNotificationManager.ProcessIntent(this, intent);
 
 			if (url != null && App != null)
 			{
