@@ -25,12 +25,13 @@ namespace App2.Droid
             {
                 // An existing container is reused so a stream already attached to it survives
                 // re-rendering.
-                if (Element.StreamContainer == null)
+                if (Element.StreamContainer == null || ((FrameLayout)Element.StreamContainer).Handle == System.IntPtr.Zero)
                 {
                     Element.StreamContainer = new FrameLayout(Context);
                 }
 
                 var fl = (FrameLayout)Element.StreamContainer;
+                (fl.Parent as Android.Views.ViewGroup)?.RemoveView(fl);
                 SetNativeControl(fl);
 
                 // Transparent so only the stream content is visible.
