@@ -239,11 +239,12 @@ namespace App2.Views
         #region INotifyPropertyChanged implementation
         /// <summary>
         /// The class lists INotifyPropertyChanged itself, so interface subscribers use this event.
-        /// The override raises only this event, not the base one.
+        /// The override raises this event and the base one.
         /// </summary>
         public new event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
         protected override void OnPropertyChanged(string propertyName)
         {
+            base.OnPropertyChanged(propertyName);
             PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
         }
         #endregion
