@@ -16,7 +16,7 @@ namespace App2.Views
                 typeof(string),
                 typeof(MarkdownView),
                 defaultValue: "",
-                defaultBindingMode: BindingMode.OneWayToSource,
+                defaultBindingMode: BindingMode.OneWay,
                 propertyChanged: HandleBodyPropertyChanged);
 
         public static BindableProperty HtmlHexBackgroundColorProperty =
@@ -25,7 +25,7 @@ namespace App2.Views
                 typeof(string),
                 typeof(MarkdownView),
                 defaultValue: null,
-                defaultBindingMode: BindingMode.OneWayToSource,
+                defaultBindingMode: BindingMode.OneWay,
                 propertyChanged: HandleHtmlHexBackgroundColorPropertyChanged);
 
         public static BindableProperty InvertedColorsProperty =
@@ -34,7 +34,7 @@ namespace App2.Views
                 typeof(bool),
                 typeof(MarkdownView),
                 defaultValue: false,
-                defaultBindingMode: BindingMode.OneWayToSource,
+                defaultBindingMode: BindingMode.OneWay,
                 propertyChanged: HandleInvertedColorsPropertyChanged);
 
         public static BindableProperty StartOpacityProperty =
