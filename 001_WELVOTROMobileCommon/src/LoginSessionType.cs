@@ -1,7 +1,7 @@
 namespace _WELVOTRO.MobileCommon
 {
     /// <summary>
-    /// The session types as BankIDPage and ContractViewModel name them; the numbers are those of
+    /// The session types as ContractPage and ContractViewModel name them; the numbers are those of
     /// LoginSessionTypes that LoginDialog uses.
     /// </summary>
     public static class LoginSessionType

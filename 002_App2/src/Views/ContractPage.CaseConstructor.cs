@@ -8,7 +8,7 @@ namespace App2.Views
     // constructor, moved here unchanged from ContractPage.xaml.cs. It builds its view model from
     // case, unit and patient ids, a ContractViewModel constructor that exists nowhere, and nothing
     // calls it; the pages open a contract with ContractPage(IssueItemContract, ContractManager)
-    // in BankIDPage.xaml.cs.
+    // in ContractPage.Signing.cs.
     public partial class ContractPage : ContentPage
     {
         public ContractPage(Guid caseId, Guid? unitId, string patientId)
