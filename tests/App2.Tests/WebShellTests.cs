@@ -1,4 +1,4 @@
-// The web shell and its script bridge (A3), agent mode (A5) and push notifications (G4);
+// The web shell and its script bridge, agent mode and push notifications;
 // then the rules they rest on: the web view's URL matching against the server list and
 // App.OpenPageFromUrl's pending link.
 using System;
