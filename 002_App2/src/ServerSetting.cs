@@ -1,3 +1,5 @@
+using _WELVOTRO.MobileCommon;
+
 namespace App2
 {
     public class Server
@@ -39,15 +41,15 @@ namespace App2
             get
             {
                 string key = "";
-                if(LoginSessionType == 4)
+                if(LoginSessionType == LoginSessionTypes.MobileBankID2)
                 {
                     key = App.Current.Settings.GrandIDAuthenticateServiceKey2;
                 }
-                else if(LoginSessionType == 3)
+                else if(LoginSessionType == LoginSessionTypes.BankIDOnFile)
                 {
                     key = App.Current.Settings.GrandIDBankIDOnFileAuthenticateServiceKey;
                 }
-                else if (LoginSessionType == 2)
+                else if (LoginSessionType == LoginSessionTypes.FrejaID)
                 {
                     key = App.Current.Settings.GrandIDFrejaAuthenticateServiceKey;
                 }

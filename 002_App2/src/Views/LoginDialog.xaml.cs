@@ -129,20 +129,20 @@ namespace App2.Views
 
                 switch (loginSessionType)
 				{
-                    case 2:
+                    case LoginSessionTypes.FrejaID:
                         {
 							body.AddKeyValueParameter("minRegistrationLevel", "PLUS");
 							loginFrejaResponse = await httpClient.PostUrlEncodedFormAsync<LoginResponseFreja>(host, path, body);
 							break;
                         }
-                    case 3:
+                    case LoginSessionTypes.BankIDOnFile:
 						{
 							body.AddKeyValueParameter("desktopBankId", "true");
 							body.AddKeyValueParameter("thisDevice", "false");
 							loginResponseBankID = await httpClient.PostUrlEncodedFormAsync<LoginResponseBankID>(host, path, body);
 							break;
 						}
-                    case 4:
+                    case LoginSessionTypes.MobileBankID2:
 						{
 							loginResponseBankID = await httpClient.PostUrlEncodedFormAsync<LoginResponseBankID>(host, path, body);
 							break;
@@ -429,13 +429,13 @@ namespace App2.Views
             var httpClient = new HttpClient();
             switch(App.Current.AuthenticationServiceManager.SelectedLoginMethod.LoginSessionType)
             {
-                case 2:
+                case LoginSessionTypes.FrejaID:
 					{
 						await GetSessionFreja(httpClient, apiRequestPath);
 						break;
 					}
-                case 3:
-                case 4:
+                case LoginSessionTypes.BankIDOnFile:
+                case LoginSessionTypes.MobileBankID2:
 					{
 						await GetSessionBankID(httpClient, apiRequestPath);
 						break;
