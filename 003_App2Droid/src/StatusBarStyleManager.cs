@@ -125,7 +125,7 @@ namespace App2.Droid
 
         Android.Views.Window GetCurrentWindow()
         {
-            var window = (MainActivity.Instance as global::Android.App.Activity).Window;
+            var window = MainActivity.Instance.Window;
             window.ClearFlags(WindowManagerFlags.TranslucentStatus);
             window.AddFlags(WindowManagerFlags.DrawsSystemBarBackgrounds);
             return window;

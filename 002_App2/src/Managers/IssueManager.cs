@@ -306,8 +306,7 @@ namespace App2.Managers
     /// </summary>
     public ChatViewModel GetChatViewModel( string issueItemID )
     {
-      var result = chatViewModelDict[issueItemID];
-      return result;
+      return chatViewModelDict[issueItemID];
     }
 
     public IssueItemDropInViewModel GetIssueItemDropInViewModel( string issueItemID )

@@ -375,8 +375,7 @@ namespace App2.Views
                     var isGranted = permissionStatus == PermissionStatus.Granted;
                     if (shouldAskForConfig)
                     {
-                        var result = await AppHelper.AskForNotificationPermission();
-                        isGranted = result;
+                        isGranted = await AppHelper.AskForNotificationPermission();
                     }
                     if (!isGranted)
                     {

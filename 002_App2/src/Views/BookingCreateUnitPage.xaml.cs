@@ -141,8 +141,7 @@ namespace App2.Views
                     string dist = null;
                     if (unit is not null && !string.IsNullOrWhiteSpace(unit.Longitude) && !string.IsNullOrWhiteSpace(unit.Latitude))
                     {
-                        var dists = await PositionHelper.Distance(unit);
-                        dist = dists;
+                        dist = await PositionHelper.Distance(unit);
                     }
 
                     // timeSlotsOrder is sorted by start time, so the first match is this unit's

@@ -410,8 +410,7 @@ namespace App2.Views
 
             try
             {
-                var resp = await httpClient.GetAsync<GetSessionResponseBankID>(url);
-                getSessionResponse = resp;
+                getSessionResponse = await httpClient.GetAsync<GetSessionResponseBankID>(url);
             }
             catch (Exception ex)
             {

@@ -235,7 +235,7 @@ namespace App2.Views
                         {
                             // PushAsyncSingle is called through INavigation as an extension
                             // method, and the same call also appears in EditButton_Clicked.
-                            await ((INavigation)Navigation).PushAsyncSingle(new UnitPage(unit, false, false), true);
+                            await Navigation.PushAsyncSingle(new UnitPage(unit, false, false), true);
                         }),
                     });
                 }

@@ -375,7 +375,7 @@ namespace App2.Views
             // took 500 ms, the wait here is 1500 ms.
             int minimumWaitTimeInMs = 2000;
             // ElapsedMilliseconds is a long. Parsing its text throws if it exceeds int range.
-            int requestTimeInMs = int.Parse(stopWatch.ElapsedMilliseconds.ToString());
+            int requestTimeInMs = (int)stopWatch.ElapsedMilliseconds;
             if (minimumWaitTimeInMs > requestTimeInMs)
             {
                 minimumWaitTimeInMs = minimumWaitTimeInMs - requestTimeInMs;

@@ -172,9 +172,7 @@ namespace App2.Views
 
         async Task SetDistance()
         {
-            string distance = null;
-            var distanceCalculation = await PositionHelper.Distance(unit);
-            distance = distanceCalculation;
+            string distance = await PositionHelper.Distance(unit);
             if (string.IsNullOrWhiteSpace(distance))
             {
                 labelDistance.Text = "Din position är inte tillgänglig";

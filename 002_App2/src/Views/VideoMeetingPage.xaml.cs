@@ -451,7 +451,7 @@ namespace App2.Views
                 vcvm.PropertyChanged += OnVideoConnectionViewModelPropertyChanged;
             }
 
-            ((View)vcv).GestureRecognizers.Add(new TapGestureRecognizer()
+            vcv.GestureRecognizers.Add(new TapGestureRecognizer()
             {
                 NumberOfTapsRequired = 1,
                 Command = new Command(() =>
@@ -464,7 +464,7 @@ namespace App2.Views
                     }
                 }),
             });
-            ((View)vcv).GestureRecognizers.Add(new TapGestureRecognizer()
+            vcv.GestureRecognizers.Add(new TapGestureRecognizer()
             {
                 NumberOfTapsRequired = 2,
                 Command = new Command(() =>
@@ -477,10 +477,10 @@ namespace App2.Views
                     }
                 })
             });
-            ((View)vcv).Margin = new Thickness(0);
-            ((View)vcv).IsVisible = false;
-            ((View)vcv).InputTransparent = true;
-            AbsoluteLayout.SetLayoutFlags((View)vcv, AbsoluteLayoutFlags.None);
+            vcv.Margin = new Thickness(0);
+            vcv.IsVisible = false;
+            vcv.InputTransparent = true;
+            AbsoluteLayout.SetLayoutFlags(vcv, AbsoluteLayoutFlags.None);
             AbsoluteLayout.SetLayoutBounds(vcv, new Rectangle(0, 0, (double)App.Current.ScreenWidth, UseableHeight));
             remoteVideoContainer.Children.Add(vcv);
 
@@ -492,7 +492,7 @@ namespace App2.Views
                 ConnectionID = args.ConnectionID,
                 IsConnectionGhost = vcv.IsConnectionGhost
             };
-            ((View)dummy).GestureRecognizers.Add(new TapGestureRecognizer()
+            dummy.GestureRecognizers.Add(new TapGestureRecognizer()
             {
                 NumberOfTapsRequired = 1,
                 Command = new Command(() =>

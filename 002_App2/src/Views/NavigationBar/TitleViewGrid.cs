@@ -21,11 +21,11 @@ namespace App2.Views.NavigationBar
             base.OnChildAdded(child);
             if (child is TitleLabel)
             {
-                SetColumn((BindableObject)child, 1);
+                SetColumn(child, 1);
             }
             else if (child is TitleLinkRight || child is TitleShareIconRight || child is TitleLoaderRight)
             {
-                SetColumn((BindableObject)child, 2);
+                SetColumn(child, 2);
             }
         }
 
