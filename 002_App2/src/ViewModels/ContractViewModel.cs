@@ -81,8 +81,7 @@ namespace App2.ViewModels
 		{
 			get
 			{
-				bool bol = !String.IsNullOrWhiteSpace(_issueItemContract.IssueItemID);
-				return bol;
+				return !String.IsNullOrWhiteSpace(_issueItemContract.IssueItemID);
 			}
 		}
 

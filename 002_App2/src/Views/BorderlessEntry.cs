@@ -30,14 +30,14 @@ namespace App2.Views
 
 		private static void HandleLeftPaddingPropertyChanged(BindableObject bindable, object oldValue, object newValue)
 		{
-			var blockBox = (BorderlessEntry)bindable;
-			blockBox.LeftPadding = (double)newValue;
+			var entry = (BorderlessEntry)bindable;
+			entry.LeftPadding = (double)newValue;
 		}
 
 		private static void HandleRightPaddingPropertyChanged(BindableObject bindable, object oldValue, object newValue)
 		{
-			var blockBox = (BorderlessEntry)bindable;
-			blockBox.RightPadding = (double)newValue;
+			var entry = (BorderlessEntry)bindable;
+			entry.RightPadding = (double)newValue;
 		}
 
 		//Focus Entries

@@ -422,13 +422,13 @@ namespace App2.Views
             {
                 isActive = flex.Children.Count < MaxNumberOfChoices;
 
-                var temp = new FormQuestionPictureUploadItem(0, "", null, this.MultiPictureRefresh, isActive)
+                var pictureItem = new FormQuestionPictureUploadItem(0, "", null, this.MultiPictureRefresh, isActive)
                 {
                     Opacity = 0
                 };
-                flex.Children.Add(temp);
+                flex.Children.Add(pictureItem);
 
-                tasks.Add(temp.FadeTo(1, 1000));
+                tasks.Add(pictureItem.FadeTo(1, 1000));
             }
             else
             {

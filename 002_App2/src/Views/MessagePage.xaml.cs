@@ -119,16 +119,16 @@ namespace App2.Views {
                 if (_message != null)
                 {
 
-                    var gets = App.Current.GetExtendedSettingsResponse(true).Result;
+                    var settingsResponse = App.Current.GetExtendedSettingsResponse(true).Result;
 
 
                     // IsGivenOfferAvailable is worked out again on every call. It is true only
                     // when the given offer exists and its offer collection is still in OfferList.
                     if (_message.GivenOfferID.HasValue)
                     {
-                        var givenOffer = gets.GivenOfferList.FirstOrDefault(m => m.GivenOfferID == _message.GivenOfferID);
+                        var givenOffer = settingsResponse.GivenOfferList.FirstOrDefault(m => m.GivenOfferID == _message.GivenOfferID);
 
-                        _message.IsGivenOfferAvailable = givenOffer != null && gets.OfferList.Any(m => m.OfferCollectionID == givenOffer.OfferCollectionID);
+                        _message.IsGivenOfferAvailable = givenOffer != null && settingsResponse.OfferList.Any(m => m.OfferCollectionID == givenOffer.OfferCollectionID);
                     }
 
 
@@ -176,13 +176,13 @@ namespace App2.Views {
                     if (int.TryParse(args, out int givenOfferID))
                     {
 
-                        var gets = App.Current.GetExtendedSettingsResponse(true).Result;
+                        var settingsResponse = App.Current.GetExtendedSettingsResponse(true).Result;
 
-                        var givenOffer = gets.GivenOfferList.FirstOrDefault(m => m.GivenOfferID == givenOfferID);
+                        var givenOffer = settingsResponse.GivenOfferList.FirstOrDefault(m => m.GivenOfferID == givenOfferID);
 
                         if (givenOffer != null)
                         {
-                            var offer = gets.OfferList.FirstOrDefault(m => m.OfferCollectionID == givenOffer.OfferCollectionID);
+                            var offer = settingsResponse.OfferList.FirstOrDefault(m => m.OfferCollectionID == givenOffer.OfferCollectionID);
 
                             if (offer != null)
                             {

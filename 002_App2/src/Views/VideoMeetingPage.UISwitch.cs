@@ -29,7 +29,7 @@ namespace App2.Views {
             public double Height { get; }
         }
 
-        private void subscriberIsHiddenPropertyChanged(object x, PropertyChangedEventArgs y) {
+        private void subscriberIsHiddenPropertyChanged(object sender, PropertyChangedEventArgs e) {
             // A null property name makes every binding on the page refresh, not one property.
             OnPropertyChanged(null);
         }
