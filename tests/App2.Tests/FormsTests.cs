@@ -28,8 +28,8 @@ namespace App2.Tests
             Phone.Tap("Välj");
         }
 
-        [Fact]
-        public void F1AnswerFormWithEveryKindOfQuestionAndChooseReceivingUnit()
+        /// <summary>A photo in the phone's gallery, which the picture question takes.</summary>
+        private static void PutPhotoInGallery()
         {
             var photo = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
             using (var bitmap = new SkiaSharp.SKBitmap(32, 32))
@@ -38,6 +38,12 @@ namespace App2.Tests
                 File.WriteAllBytes(photo, data.ToArray());
             }
             StandIn.Phone.GalleryPhoto = photo;
+        }
+
+        [Fact]
+        public void F1AnswerFormWithEveryKindOfQuestionAndChooseReceivingUnit()
+        {
+            PutPhotoInGallery();
             StartOffer("Boka besök", "Läkarbesök");
             Phone.Tap("Nästa");  // the information step
             Phone.Tap("Nästa");  // on to the form
@@ -86,6 +92,48 @@ namespace App2.Tests
                 Assert.Equal("38.5", answers[303].Single().Value);
                 Assert.Contains(answers[305].Single().Value, state.Files.Keys);
             }
+        }
+
+        [Fact]
+        public void UnitsThatFailedToLoadAreLoadedWhenTheUnitStepShowsAgain()
+        {
+            LoginOnThisDevice();
+            Phone.Tap("Ärenden");
+            var state = Backend.GetState();
+            lock (state)
+            {
+                state.Issues.Add(null);  // the server fails the issue list
+            }
+            Phone.Pull();
+            lock (state)
+            {
+                state.Issues.Remove(null);
+            }
+            Phone.Answer("OK");
+            PutPhotoInGallery();
+            Phone.Tap("Sök vård");
+            Phone.Tap("Boka besök");
+            Phone.Tap("Läkarbesök");
+            Phone.Tap("Nytt ärende");
+            Phone.Tap("Välj");
+            Phone.Tap("Nästa");
+            Phone.Tap("Nästa");
+            Phone.Type("editorEnhancedAndroid", "Ont i halsen");
+            Phone.Tap("Nästa");
+            Phone.Tap("Nej");
+            Phone.Tap("Nästa");
+            Phone.Tap("Bild på besvären");
+            Phone.Answer("Välj från bibliotek");
+            Phone.Tap("Nästa");
+            Assert.DoesNotContain("Vårdcentralen Norr", Phone.Screen());
+
+            // The list loads again, as a pull in Ärenden or the reload after half an hour does; the unit
+            // step, shown anew after a link's page on top of it, loads its units.
+            OnPhone(() => { App.Current.IssueManager.LoadIssues(); return App.Current.IssueManager.GetIssueListResponse(); });
+            Phone.Open("https://service.example/go/unit/1");
+            Phone.Back();
+            Phone.Tap("Vårdcentralen Norr");
+            Assert.Contains("Skicka", Phone.Screen());
         }
 
         [Fact]

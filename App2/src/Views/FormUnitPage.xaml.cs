@@ -21,7 +21,8 @@ namespace App2.Views
         private FormManager formManager;
         /// <summary>
         /// Set before the first await in Update, so a second OnAppearing (returning from the
-        /// confirm page) only refreshes the Next button instead of reloading.
+        /// confirm page) only refreshes the Next button instead of reloading; cleared again when
+        /// the load fails, so the next appearance loads anew.
         /// </summary>
         private bool IsInitialized = false;
         
@@ -111,6 +112,7 @@ namespace App2.Views
 
             if (!ServiceClient.IsOk(resp.response))
             {
+                this.IsInitialized = false;
                 this.list.IsRefreshing = false;
                 return;
             }
