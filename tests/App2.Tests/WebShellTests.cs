@@ -114,7 +114,7 @@ namespace App2.Tests
         }
 
         [Fact]
-        public void LocationIsGivenFromTheSecondAskOnAndPictureGoesBackToPage()
+        public void LocationIsGivenAtTheFirstAskAndPictureGoesBackToPage()
         {
             StandIn.Phone.Position = (59.33, 18.06);
             StandIn.Phone.GalleryPhoto = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
@@ -126,8 +126,6 @@ namespace App2.Tests
             try
             {
                 OpenWebShell();
-                // The answer is the position fetched at the previous ask; the first ask starts the fetch.
-                Assert.True((bool)JObject.Parse(Phone.Js("GetLocation", null))["isError"]);
                 var location = JObject.Parse(Phone.Js("GetLocation", null));
                 Assert.False((bool)location["isError"]);
                 Assert.Equal(59.33, (double)location["latitude"]);

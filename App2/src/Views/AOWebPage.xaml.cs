@@ -210,10 +210,8 @@ namespace App2.Views
 
             _extendedWebView.RegisterJavascriptFunctionCallback("GetLocation", (args) =>
             {
-                Device.BeginInvokeOnMainThread(async () =>
-                {
-                    _currentLocation = await PositionHelper.GetMyPosition();
-                });
+                // Runs on the web view's callback thread, which waits for the position fetched on the main thread.
+                _currentLocation = Device.InvokeOnMainThreadAsync(PositionHelper.GetMyPosition).Result;
                 if (_currentLocation == null)
                 {
                     return JsonConvert.SerializeObject(

@@ -1,8 +1,8 @@
 // Stand-in for Android.Webkit: a web view that keeps what the app loads into it (URL, POST body, HTML),
 // its settings, clients and script bridges. There is no browser engine: a load runs the client's
 // page-started/finished callbacks on the main loop; the touchscreen follows links (Navigate) and plays
-// the page's script calls into a bridge (CallJavascriptInterface); the scripts the app runs in the page
-// are kept (Scripts).
+// the page's script calls into a bridge (CallJavascriptInterface, off the main thread as on Android);
+// the scripts the app runs in the page are kept (Scripts).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -247,7 +247,13 @@ namespace Android.Webkit
             {
                 throw new InvalidOperationException(name + " has no method " + method);
             }
-            return target.Invoke(bridge, new object[] { data }) as string;
+            // Android calls a bridge method on a thread of its own, not the main one; the main loop runs meanwhile.
+            var call = System.Threading.Tasks.Task.Run(() => target.Invoke(bridge, new object[] { data }) as string);
+            while (!call.IsCompleted)
+            {
+                StandIn.MainLoop.Run(TimeSpan.FromMilliseconds(10));
+            }
+            return call.GetAwaiter().GetResult();
         }
 
         private class Request : IWebResourceRequest
